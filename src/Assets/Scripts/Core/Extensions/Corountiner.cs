@@ -1,0 +1,35 @@
+using System.Collections;
+using UnityEngine;
+
+public class Coroutiner
+{
+    public static Coroutine StartCoroutine(IEnumerator iterationResult)
+    {
+        GameObject _go = new GameObject("Coroutiner");
+        CoroutinerInstance _goComponent = _go.AddComponent(typeof(CoroutinerInstance)) as CoroutinerInstance;
+        return _goComponent.ProcessWork(iterationResult);
+    }
+}
+
+public class CoroutinerInstance : MonoBehaviour
+{
+    private void Awake()
+    {
+        GameObject.DontDestroyOnLoad(this);
+    }
+
+    public Coroutine ProcessWork(IEnumerator iterationResult)
+    {
+        return StartCoroutine(DestroyWhenComplete(iterationResult));
+    }
+
+    public IEnumerator DestroyWhenComplete(IEnumerator iterationResult)
+    {
+        // Starting the iteration as a separate process
+        yield return StartCoroutine(iterationResult);
+
+        // Destroying the GameObject
+        Destroy(gameObject);
+
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using RalraLia;
+using UnityEngine;
+
+namespace Idle_Knife
+{
+    public class OfflineGold : SingletonMono<OfflineGold>, ISaveData
+    {
+        public BigInteger OfflineGoldValue { get; set; }
+
+        private bool mInited = false;
+        private OfflineGoldSaveData mData;
+
+        public void Init()
+        {
+            mInited = true;
+            CheckOfflineGold();
+        }
+
+        public void CheckOfflineGold()
+        {
+            StopAllCoroutines();
+            StartCoroutine(CRCheckOfflineGold());
+        }
+
+        private IEnumerator CRCheckOfflineGold()
+        {
+            if(ManualSingletonMono<BoosterManager>.instance.GetUnlockedBooster() == 0 || !SingletonMono<TutorialManager>.instance.IsCompleteTutorial(1))
+            {
+                yield break;
+            }
+            yield return new WaitForSeconds(2f);
+            if (string.IsNullOrEmpty(mData.OfflineGoldDate))
+            {
+                yield break;
+            }
+            Singleton<DailyQuestManager>.instance.CheckNewDay();
+            Singleton<DailyRewardManager>.instance.CheckReward();
+
+            DateTime currentDate = DateTime.Parse(mData.OfflineGoldDate);
+            int diffTime = (int)(DateTime.UtcNow - currentDate).TotalSeconds;
+            diffTime = diffTime > 12 * 3600 ? 12 * 3600 : diffTime;
+            if (diffTime >= 120)
+            {
+                OfflineGoldValue = GetOfflineGoldNumber(diffTime);
+                if (OfflineGoldValue < 50)
+                {
+                    OfflineGoldValue = 50;
+                }
+                if(OfflineGoldValue > 0)
+                {
+                    yield return new WaitUntil(() => {
+                        return !SingletonMono<PopupManager>.instance.HavePopup(); 
+                    });
+                    SingletonMono<PopupManager>.instance.Push("PopupOfflineGold", OfflineGoldValue, diffTime / 900);
+                    mData.OfflineGoldDate = DateTime.UtcNow.ToString();
+                    OfflineGoldValue = 0;
+                }
+                else if(EventHaveOfflineGold != null)
+                {
+                    EventHaveOfflineGold();
+                }
+            }
+        }
+        public event Action EventHaveOfflineGold;
+        private void OnApplicationFocus(bool focusStatus)
+        {
+            if (!focusStatus && mInited)
+            {
+                mData.OfflineGoldDate = DateTime.UtcNow.ToString();
+            }
+        }
+        public static BigInteger GetOfflineGoldNumber(int seconds)
+        {
+            BigInteger result = FormularManager.GetBasicReward() * (BigInteger)seconds / (BigInteger)(5 * 60f) * (BigInteger)FormularManager.GetStatValue(eStat.OfflineGold);
+            return result;
+        }
+        
+        public object GetData()
+        {
+            return mData;
+        }
+
+        public void SetData(string data)
+        {
+            if (string.IsNullOrEmpty(data))
+            {
+                mData = new OfflineGoldSaveData();
+                mData.OfflineGoldDate = DateTime.UtcNow.ToString();
+            }
+            else
+            {
+                mData = JsonUtility.FromJson<OfflineGoldSaveData>(data);
+            }
+        }
+
+        public void RegisterSaveData()
+        {
+            Singleton<RalraLia.SaveGameManager>.instance.RegisterOptionalData("offlinegold", this);
+        }
+
+        [Serializable]
+        public class OfflineGoldSaveData
+        {
+            public string OfflineGoldDate;
+        }
+    }
+}

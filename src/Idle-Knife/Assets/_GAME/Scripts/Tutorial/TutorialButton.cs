@@ -1,0 +1,12 @@
+using RalraLia;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace RalraLia
+{
+    public class TutorialButton : MonoBehaviour
+    {
+
+    }
+
+}

@@ -1,0 +1,145 @@
+using RalraLia;
+using DG.Tweening;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Idle_Knife
+{
+	public class SawController : KnifeController
+	{
+		private bool mStartCutEnemy;
+		private void Update()
+		{
+			if (mStartCutEnemy && SingletonMono<LevelManager>.instance.CheckReadyEnemy())
+			{
+				List<Vector2f> pointList = Polygon2D.CreateFromCollider(gameObject, Polygon2D.ColliderType.Polygon).ToWorldSpace(transform).pointsList;
+				// Append first point so we close the shape
+				pointList.Add(pointList[0]);
+
+				// Do the slicing
+				List<Slice2D> slice = Slicer2D.ComplexSliceAll(pointList, null);
+
+				if (slice != null && slice.Count > 0)
+				{
+					SingletonMono<LevelManager>.instance.OnSliceFinish(slice, this);
+				}
+			}
+		}
+		protected override void OnHitedSpecialShied()
+		{
+			SingletonMono<SoundManager>.instance.PlaySFX(SoundManager.SOUND_SFX.SAW_HIT_HARD);
+			base.OnHitedSpecialShied();
+			if (!mDoneFX)
+			{
+				mDoneFX = true;
+				ManualSingletonMono<BoosterManager>.instance.OnBoosterDone();
+			}
+		}
+
+		public override void OnHitCoconut()
+		{
+			SingletonMono<SoundManager>.instance.PlaySFX(SoundManager.SOUND_SFX.SAW_HIT_HARD);
+			base.OnHitCoconut();
+			if (!mDoneFX)
+			{
+				mDoneFX = true;
+				ManualSingletonMono<BoosterManager>.instance.OnBoosterDone();
+			}
+
+
+			transform.DOMove(transform.position + (Vector3)mDirection * 0.3f, 0.3f);
+			StartCoroutine(CRHitCoconut());
+		}
+		private IEnumerator CRHitCoconut()
+		{
+			for (int i = 0; i < 4; ++i)
+			{
+				GameObject fx = Instantiate(SingletonMono<LevelManager>.instance.ShurikenFX, transform.position, Quaternion.identity);
+				Destroy(fx, 1.5f);
+				yield return new WaitForSeconds(0.1f);
+			}
+		}
+		protected override bool SliceEnemy()
+		{
+			SingletonMono<SoundManager>.instance.PlaySFX(SoundManager.SOUND_SFX.SAW_HIT);
+			IsMoveDone = true;
+			mIsHitShied = true;
+			mIsHitEnemy = true;
+			if (!SingletonMono<LevelManager>.instance.CheckReadyEnemy()) return false;
+			DG.Tweening.DOTween.Kill(transform);
+			mStartCutEnemy = true;
+			StartCoroutine(CRContinueMoveThenDestroy());
+			return false;
+		}
+
+		public override void ProcessFruitPiece(GameObject piece, bool isMain)
+		{
+			if (!isMain) Destroy(piece);
+		}
+		private IEnumerator CRContinueMoveThenDestroy()
+		{
+			yield return new WaitForSeconds(0.1f);
+			transform.DOMove(transform.position + (Vector3)mDirection * 0.1f, 0.1f);
+			yield return new WaitForSeconds(0.1f);
+			transform.DOMove(transform.position + (Vector3)mDirection * 0.1f, 0.1f);
+			yield return new WaitForSeconds(0.1f);
+			transform.DOMove(transform.position + (Vector3)mDirection * 0.1f, 0.1f);
+			yield return new WaitForSeconds(0.1f);
+			mStartCutEnemy = false;
+
+			if (!mDoneFX)
+			{
+				mDoneFX = true;
+				ManualSingletonMono<BoosterManager>.instance.OnBoosterDone();
+			}
+			yield return new WaitForSeconds(0.3f);
+			gameObject.AddComponent<FallFX>().Init(-mDirection * 3);
+		}
+
+		protected override void OnHitedShied(WoodShied shied, Vector2 knifeDir)
+		{
+			SingletonMono<SoundManager>.instance.PlaySFX(SoundManager.SOUND_SFX.SAW_HIT_HARD);
+			if (Singleton<GameSetting>.instance.VibrateState)
+			{
+				Handheld.Vibrate();
+			}
+			GameObject fx = Instantiate(SingletonMono<LevelManager>.instance.ShurikenFX, transform.position, Quaternion.identity);
+			Destroy(fx, 1.5f);
+
+			if (!mDoneFX)
+			{
+				mDoneFX = true;
+				ManualSingletonMono<BoosterManager>.instance.OnBoosterDone();
+			}
+		}
+
+		protected override void CheckCounterAttack()
+		{
+		}
+
+		public override void Throw(Vector3 direction, float length, float speed, float minDmg, Ease ease = Ease.Linear)
+		{
+			SingletonMono<SoundManager>.instance.PlaySFX(SoundManager.SOUND_SFX.SAW);
+			base.Throw(direction, length, speed, minDmg, Ease.Linear);
+			mPower = ManualSingletonMono<BoosterManager>.instance.GetBoosterDamage(BoosterManager.eBoosterType.Saw);
+			mPower /= (3 + ManualSingletonMono<BoosterManager>.instance.GetBoosterLevel(BoosterManager.eBoosterType.Saw));
+			mIsCrited = false;
+			mNumKnife = 3 + ManualSingletonMono<BoosterManager>.instance.GetBoosterLevel(BoosterManager.eBoosterType.Saw);
+			ManualSingletonMono<BoosterManager>.instance.OnBoosterStart();
+		}
+
+		public override void AddOrangeWhenThrow()
+		{
+		}
+
+		private void OnDestroy()
+		{
+			if (!mDoneFX)
+			{
+				mDoneFX = true;
+				ManualSingletonMono<BoosterManager>.instance.OnBoosterDone();
+			}
+		}
+	}
+}
