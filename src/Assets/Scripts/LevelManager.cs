@@ -156,11 +156,11 @@ namespace Idle_Knife
             SingletonMono<TimeBossManager>.instance.EventLeavedTimeBoss += OnLeavedTimeBoss;
 
             //Check tutorial
-            if(SingletonMono<GameManager>.instance.CurrentLevel() == 0 && !SingletonMono<TutorialManager>.instance.IsCompleteTutorial(TutorialManager.eTutorial.eGesture))
+            if(SingletonMono<GameManager>.instance.CurrentLevel() == 0 && !SingletonMono<TutorialManager>.instance.IsCompleteTutorial((int)TutorialManager.eTutorialId.THROW_KNIFE))
             {
-                SingletonMono<TutorialManager>.instance.TriggerTutorial(TutorialManager.eTutorial.eGesture, null, null, (touchPos) => {
+                SingletonMono<TutorialManager>.instance.TriggerTutorial((int)TutorialManager.eTutorialId.THROW_KNIFE, null, null, new Action<Vector3>[] { (touchPos) => {
                     SingletonMono<KnifeManager>.instance.OnTouch(touchPos);
-                });
+                } });
             }
         }
 

@@ -23,6 +23,11 @@ namespace  Idle_Knife
 
         private string[] mProductIDs = new string[(int)eShopItemType.NUM];
 
+        void Start()
+        {
+            SIS.IAPManager.purchaseSucceededEvent += OnIAPPurchaseSuccess;
+        }
+
         public void SetProductID(eShopItemType type, string productID)
         {
             mProductIDs[(int)type] = productID;

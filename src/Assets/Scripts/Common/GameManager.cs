@@ -327,7 +327,7 @@ namespace Idle_Knife
         {
             SingletonMono<TrackingManager>.instance.TrackingCompleteLevel(mSaveData.GameLevel);
 
-            mSaveData.GameLevel++;
+            SetLevel(mSaveData.GameLevel + 1);
 
             SingletonMono<TrackingManager>.instance.TrackingStartLevel(mSaveData.GameLevel);
             Singleton<SaveGameManager>.instance.Save(true, true);

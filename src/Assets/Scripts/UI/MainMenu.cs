@@ -114,7 +114,7 @@ namespace Idle_Knife
                 BigInteger rw = FormularManager.GetBasicReward() * 1.5f;
                 if (ManualSingletonMono<BoosterManager>.instance.GetAllRemainBooster() <= 0)
                 {
-                    List<BoosterManager.eBoosterType> boosters = ManualSingletonMono<BoosterManager>.instance.AddRandomBooster();
+                    List<BoosterManager.eBoosterType> boosters = ManualSingletonMono<BoosterManager>.instance.AddRandomBooster(1);
                     SingletonMono<PopupManager>.instance.Push("PopupLuckyBonus", rw, boosters[0], BonusButton.GetRemainTime());
                 }
                 else

@@ -47,6 +47,11 @@ namespace RalraLia
         {
             StartTutorial,
             CompleteTutorial,
+            BEGIN = StartTutorial,
+        }
+        public enum eTutorialId
+        {
+            THROW_KNIFE = 1,
         }
         #endregion
 

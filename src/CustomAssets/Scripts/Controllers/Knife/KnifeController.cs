@@ -49,7 +49,7 @@ namespace Idle_Knife
 
         protected bool mDoneFX = false;
         public float MinDMG = 0;
-        public virtual void Throw(Vector3 direction, float length, float speed, float minDmg, Ease ease = Ease.Linear)
+        public virtual void Throw(Vector3 direction, float length, float speed, float minDmg = 0, Ease ease = Ease.Linear)
         {
             MinDMG = minDmg;
             mDirection = direction;

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace RalraLia.UI
+{
+    public class UIBehaviour : MonoBehaviour
+    {
+    }
+}
