@@ -110,6 +110,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type);
+            Serial.FillDefaults(c);
             Attach(c);
             if (!mIsAsset && activeInHierarchy) Engine.Awaken(c);
             return c;

@@ -21,6 +21,13 @@ namespace UnityEngine
 
         internal static bool IsEngine(Type t) { return t.Assembly == sEngine; }
 
+        // like Unity's serializer: the default constructor when there is one, else an object without one
+        internal static object New(Type t)
+        {
+            return t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        }
+
         static bool IsValue(Type t)
         {
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || (t.IsValueType && IsEngine(t));
@@ -53,6 +60,27 @@ namespace UnityEngine
             return sSerialized[type] = list.ToArray();
         }
 
+        // Unity's serializer never leaves a serialized string, array, list or [Serializable] class null
+        internal static void FillDefaults(object obj, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in SerializedFields(obj.GetType()))
+            {
+                var t = f.FieldType;
+                if (IsEngine(f.DeclaringType) || t.IsValueType || typeof(Object).IsAssignableFrom(t) || f.GetValue(obj) != null) continue;
+                object value;
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (typeof(Delegate).IsAssignableFrom(t)) continue;
+                else
+                {
+                    value = Serial.New(t);
+                    if (!(value is IList)) FillDefaults(value, depth + 1);
+                }
+                f.SetValue(obj, value);
+            }
+        }
+
         internal static FieldInfo FindField(Type type, string name)
         {
             for (var t = type; t != null; t = t.BaseType)
@@ -68,7 +96,11 @@ namespace UnityEngine
         {
             if (sTypes.Count == 0)
             {
-                try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }
+                try
+                {
+                    foreach (var r in Assembly.Load("Assembly-CSharp").GetReferencedAssemblies()) Assembly.Load(r);
+                }
+                catch (Exception) { }
                 foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
                 {
                     Type[] types;
@@ -148,7 +180,8 @@ namespace UnityEngine
                 foreach (var item in v.EnumerateArray()) list.Add(Convert(item, t.GetGenericArguments()[0], view));
                 return list;
             }
-            var obj = Activator.CreateInstance(t, true);
+            var obj = Serial.New(t);
+            FillDefaults(obj);
             Apply(obj, v, view);
             return obj;
         }
@@ -178,7 +211,7 @@ namespace UnityEngine
             }
             else
             {
-                if (value == null) value = Activator.CreateInstance(t, true);
+                if (value == null) value = Serial.New(t);
                 w.WriteStartObject();
                 foreach (var f in SerializedFields(value.GetType()))
                 {
@@ -210,7 +243,7 @@ namespace UnityEngine
                 for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
                 return arr;
             }
-            var obj = existing ?? Activator.CreateInstance(t, true);
+            var obj = existing ?? Serial.New(t);
             if (v.ValueKind != JsonValueKind.Object) return obj;
             foreach (var f in SerializedFields(obj.GetType()))
             {
@@ -326,6 +359,7 @@ namespace UnityEngine
                             if (component == null || component.GetType() != type)
                             {
                                 component = (Component)Activator.CreateInstance(type);
+                                Serial.FillDefaults(component);
                                 go.Attach(component);
                             }
                             mData.Add(Tuple.Create((object)component, c.Value));
@@ -473,7 +507,7 @@ namespace UnityEngine
             }
             if (t.IsDefined(typeof(SerializableAttribute), false) && !Serial.IsEngine(t) || t == typeof(AnimationCurve))
             {
-                var copy = Activator.CreateInstance(t, true);
+                var copy = Serial.New(t);
                 CopyFields(value, copy, map);
                 return copy;
             }
@@ -516,6 +550,7 @@ namespace UnityEngine
                     {
                         asset = (Object)Activator.CreateInstance(type);
                         asset.name = Path.GetFileName(path);
+                        Serial.FillDefaults(asset);
                         Serial.Apply(asset, doc.RootElement, null);
                     }
                 }
