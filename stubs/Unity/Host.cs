@@ -148,6 +148,15 @@ namespace UnityEngine
             Frames(1);
         }
 
+        // a text's colour when it is not plain white
+        static string ColorName(Color c)
+        {
+            if (c == Color.white) return "";
+            if (c == Color.green) return " (green)";
+            if (c == Color.red) return " (red)";
+            return string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", c.r, c.g, c.b, c.a);
+        }
+
         void Show()
         {
             var popups = Engine.InDrawOrder().Where(go => go.mSourceView != null && go.mSourceView.StartsWith("Popup/")).Select(go => go.mSourceView.Substring(6));
@@ -157,8 +166,9 @@ namespace UnityEngine
                 if (item.Item2 is Button b) mOutput.AppendLine("[" + item.Item1 + "]" + (b.interactable ? "" : " (off)"));
                 else
                 {
-                    var text = item.Item2 is Text t ? t.text : ((TMPro.TextMeshProUGUI)item.Item2).text;
-                    if (!string.IsNullOrEmpty(text)) mOutput.AppendLine(item.Item1 + ": " + text.Replace("\n", " "));
+                    var g = (Graphic)item.Item2;
+                    var text = g is Text t ? t.text : ((TMPro.TextMeshProUGUI)g).text;
+                    if (!string.IsNullOrEmpty(text)) mOutput.AppendLine(item.Item1 + ": " + text.Replace("\n", " ") + ColorName(g.color));
                 }
             }
             foreach (var label in GUI.sLabels) mOutput.AppendLine("label: " + label);

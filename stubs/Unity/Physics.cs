@@ -79,10 +79,9 @@ namespace UnityEngine
         {
             var best = new RaycastHit2D { distance = float.PositiveInfinity };
             var dir = direction.normalized;
-            foreach (var c in Engine.FindAll(typeof(Collider2D)))
+            foreach (var col in Engine.sColliders)
             {
-                var col = (Collider2D)c;
-                if (!col.enabled || (layerMask & (1 << col.gameObject.layer)) == 0) continue;
+                if (!col.enabled || (layerMask & (1 << col.gameObject.layer)) == 0 || !col.gameObject.activeInHierarchy) continue;
                 var pts = col.WorldPoints();
                 if (pts.Length < 3) continue;
                 float t = Inside(pts, origin) ? 0 : Cast(pts, origin, dir);
