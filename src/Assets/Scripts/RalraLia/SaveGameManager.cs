@@ -14,6 +14,7 @@ namespace RalraLia
     {
         private Dictionary<string, ISaveData> mMandatoryData = new Dictionary<string, ISaveData>();
         private Dictionary<string, ISaveData> mOptionalData = new Dictionary<string, ISaveData>();
+        private bool mDeleted;
 
         public void RegisterMandatoryData(string key, ISaveData data)
         {
@@ -39,6 +40,11 @@ namespace RalraLia
 
         public void Save(bool mandatory, bool optional)
         {
+            // after DeleteAll the parts still hold the old data: nothing is saved until the game starts again
+            if (mDeleted)
+            {
+                return;
+            }
             if (mandatory)
             {
                 Save(mMandatoryData);
@@ -54,6 +60,7 @@ namespace RalraLia
         {
             PlayerPrefs.DeleteAll();
             PlayerPrefs.Save();
+            mDeleted = true;
         }
 
         private void Load(Dictionary<string, ISaveData> data)

@@ -33,6 +33,11 @@ namespace RalraLia.Localization
 
         private void UpdateText()
         {
+            // a text without an id is written by its own code
+            if (StringID == eLocalizationID.NONE)
+            {
+                return;
+            }
             string text = Singleton<LocalizationManager>.instance.GetString(StringID);
             GetComponent<Text>().text = mArgs != null && mArgs.Length > 0 ? string.Format(text, mArgs) : text;
         }
