@@ -1,6 +1,7 @@
 // Stand-in for Unity: WWW and UnityEngine.Networking.UnityWebRequest, doing real http and file:// requests
-// in the background. The stand-in's network reaches this machine only (loopback addresses), and nothing
-// when the host has switched the network off (Application.internetReachability).
+// in the background. The stand-in's network reaches this machine only: a host name is looked up in the hosts
+// file alone (never asked of a name server) and must point at a loopback address; nothing is reached when the
+// host has switched the network off (Application.internetReachability).
 using System;
 using System.IO;
 using System.Net;
@@ -13,6 +14,18 @@ namespace UnityEngine
     internal static class Http
     {
         static readonly HttpClient sClient = new HttpClient();
+
+        static bool IsThisMachine(string host)
+        {
+            if (host == "localhost") return true;
+            if (IPAddress.TryParse(host, out var ip)) return IPAddress.IsLoopback(ip);
+            foreach (var line in File.Exists("/etc/hosts") ? File.ReadAllLines("/etc/hosts") : new string[0])
+            {
+                var parts = line.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length > 1 && Array.IndexOf(parts, host, 1) > 0) return IPAddress.TryParse(parts[0], out ip) && IPAddress.IsLoopback(ip);
+            }
+            return false;
+        }
 
         internal static void Start(string url, int timeoutSeconds, Action<byte[], string> done)
         {
@@ -31,11 +44,7 @@ namespace UnityEngine
                     }
                     else
                     {
-                        if (offline) throw new Exception("Cannot resolve destination host");
-                        foreach (var address in await Dns.GetHostAddressesAsync(uri.Host))
-                        {
-                            if (!IPAddress.IsLoopback(address)) throw new Exception("Cannot connect to destination host");
-                        }
+                        if (offline || !IsThisMachine(uri.Host)) throw new Exception("Cannot resolve destination host");
                         using (var cts = new CancellationTokenSource(timeoutSeconds > 0 ? timeoutSeconds * 1000 : Timeout.Infinite))
                         {
                             var response = await sClient.GetAsync(uri, cts.Token);
