@@ -175,7 +175,7 @@ namespace IdleKnife.Tests
             Assert.Equal("2.91K", game.Text("BossHPText"));
             game.Do("wait 3");
             Assert.NotEqual("2.91K", game.Text("BossHPText"));
-            Assert.NotEmpty(All(game, "KnifeController").Where(Stuck));
+            Assert.Contains(All(game, "KnifeController"), Stuck);
             Assert.Empty(game.Exceptions);
         }
 
