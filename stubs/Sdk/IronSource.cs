@@ -17,17 +17,13 @@ public class IronSourceBannerSize(string description)
     public override string ToString() => description;
 }
 
-public class IronSourcePlacement(string placementName, string rewardName, int rewardAmount)
+public class IronSourcePlacement(string placementName)
 {
-    public string getPlacementName() => placementName;
-    public string getRewardName() => rewardName;
-    public int getRewardAmount() => rewardAmount;
+    public override string ToString() => placementName;
 }
 
 public class IronSourceError(int code, string description)
 {
-    public int getCode() => code;
-    public string getDescription() => description;
     public override string ToString() => code + " : " + description;
 }
 
@@ -112,7 +108,7 @@ public class IronSource
             return;
         }
         RewardedVideosShown++;
-        IronSourceEvents.RewardedWatched(new IronSourcePlacement("DefaultRewardedVideo", "Virtual Item", 1));
+        IronSourceEvents.RewardedWatched(new IronSourcePlacement("DefaultRewardedVideo"));
     }
 
     public void loadInterstitial()

@@ -78,7 +78,6 @@ namespace UnityEngine
 
         public bool isDone { get { return mDone; } }
         public string error { get; private set; }
-        public byte[] bytes { get { return mBytes; } }
         public string text { get { return mBytes == null ? "" : System.Text.Encoding.UTF8.GetString(mBytes); } }
         // an image is kept as a blank texture named after where it came from
         public Texture2D texture { get { return mTexture ?? (mTexture = new Texture2D { name = url }); } }

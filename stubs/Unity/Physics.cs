@@ -10,7 +10,6 @@ namespace UnityEngine
         // the project's layer list (TagManager)
         static readonly string[] sLayers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Enemy", "Shied", "SpecialShield" };
         public static int NameToLayer(string layerName) { return Array.IndexOf(sLayers, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < sLayers.Length ? sLayers[layer] : ""; }
     }
 
     public class Collider2D : Behaviour

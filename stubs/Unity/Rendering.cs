@@ -27,7 +27,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float GetFloat(string property) { return mProperties.TryGetValue(property, out var v) && v is float f ? f : 0f; }
         public void SetFloat(string property, float value) { mProperties[property] = value; }
-        public Texture GetTexture(string property) { return mProperties.TryGetValue(property, out var v) ? v as Texture : null; }
         public void SetTexture(string property, Texture value) { mProperties[property] = value; }
     }
 
@@ -213,7 +212,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }

@@ -277,13 +277,6 @@ namespace UnityEngine
             }
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            using (var doc = JsonDocument.Parse(json))
-            {
-                Serial.Read(doc.RootElement, objectToOverwrite.GetType(), objectToOverwrite);
-            }
-        }
     }
 
     /// A view (prefab) file: a tree of nodes {"n": name, "a": 0 (inactive), "l": layer, "ui": 1 (RectTransform),
@@ -586,10 +579,8 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; }
-        public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); }
         public static void Save()
         {

@@ -83,7 +83,6 @@ namespace UnityEngine
             Engine.OnParentChanged(gameObject, wasActive);
         }
 
-        public int GetSiblingIndex() { return mParent == null ? 0 : mParent.mChildren.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             if (mParent == null) return;

@@ -214,7 +214,6 @@ namespace UnityEngine
         static GameObject sPressTarget, sDragTarget, sClickTarget;
 
         public static Touch[] touches { get { return sTouches; } }
-        public static int touchCount { get { return sTouches.Length; } }
         public static bool GetKeyDown(KeyCode key) { return sKeysDown.Contains(key); }
 
         // the host queues what the player does; it is delivered at the start of the next frame
@@ -223,7 +222,6 @@ namespace UnityEngine
         public static void Release() { sEvents.Enqueue(Tuple.Create(Kind.Release, Vector2.zero, (GameObject)null, KeyCode.None)); }
         public static void Click(GameObject target) { sEvents.Enqueue(Tuple.Create(Kind.Click, Vector2.zero, target, KeyCode.None)); }
         public static void PressKey(KeyCode key) { sEvents.Enqueue(Tuple.Create(Kind.Key, Vector2.zero, (GameObject)null, key)); }
-        public static bool IsPressed { get { return sPressed; } }
 
         internal static void Deliver()
         {
