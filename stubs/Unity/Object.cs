@@ -168,14 +168,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public static GameObject Find(string name)
-        {
-            foreach (var go in Engine.AllObjects())
-            {
-                if (go.name == name && go.activeInHierarchy) return go;
-            }
-            return null;
-        }
     }
 
     public class Component : Object

@@ -51,7 +51,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(Fields))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly && !IsEngine(t) || f.IsLiteral) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly && !IsEngine(t) || f.IsLiteral) continue;
                     if (!IsEngine(t) && !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
                     if (!IsEngine(t) && !IsSerializable(f.FieldType)) continue;
                     list.Add(f);

@@ -1,14 +1,13 @@
 // Stand-in for Unity: Transform (hierarchy, local/world position, rotation, scale) and RectTransform
 // (anchors, pivot, sizeDelta, anchoredPosition, offsets and rect, as Unity defines them).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal Transform mParent;
         [NonSerialized] internal readonly List<Transform> mChildren = new List<Transform>();
@@ -58,10 +57,8 @@ namespace UnityEngine
         }
 
         public Transform parent { get { return mParent; } set { SetParent(value, true); } }
-        public Transform root { get { return mParent == null ? this : mParent.root; } }
         public int childCount { get { return mChildren.Count; } }
         public Transform GetChild(int index) { return mChildren[index]; }
-        public IEnumerator GetEnumerator() { return mChildren.ToArray().GetEnumerator(); }
 
         public void SetParent(Transform newParent) { SetParent(newParent, true); }
         public void SetParent(Transform newParent, bool worldPositionStays)

@@ -21,7 +21,7 @@ namespace RalraLia
 
     public class ManualSingletonMono<T> : MonoBehaviour where T : MonoBehaviour
     {
-        private static T sInstance;
+        protected static T sInstance;
 
         public static T instance
         {
@@ -36,21 +36,16 @@ namespace RalraLia
         }
     }
 
-    public class SingletonMono<T> : MonoBehaviour where T : MonoBehaviour
+    // the scene's object, or a new one when the scene has none
+    public class SingletonMono<T> : ManualSingletonMono<T> where T : MonoBehaviour
     {
-        private static T sInstance;
-
-        public static T instance
+        public static new T instance
         {
             get
             {
-                if (sInstance == null)
+                if (ManualSingletonMono<T>.instance == null)
                 {
-                    sInstance = FindObjectOfType<T>();
-                    if (sInstance == null)
-                    {
-                        sInstance = new GameObject(typeof(T).Name).AddComponent<T>();
-                    }
+                    sInstance = new GameObject(typeof(T).Name).AddComponent<T>();
                 }
                 return sInstance;
             }
