@@ -227,6 +227,8 @@ namespace IdleKnife.Tests
                 if (shown)
                 {
                     game.Do("click YesButton", "wait 1");
+                    // the profile picture loads in the background (WWW)
+                    for (int i = 0; i < 20 && Lines(game, "Score").Length == 0; i++) game.Do("wait 0.5");
                     Assert.NotEmpty(Lines(game, "Score"));
                 }
                 game.Do("quit");
