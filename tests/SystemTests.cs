@@ -242,7 +242,8 @@ namespace IdleKnife.Tests
             using var game = At(1);
             // Firebase reports its dependencies on a worker thread (TrackingManager.Init's ContinueWith)
             var tracking = game.Static("Assembly-CSharp", "RalraLia.SingletonMono`1[[TrackingManager, Assembly-CSharp]]", "instance");
-            for (int i = 0; i < 500 && !(bool)Get(tracking, "hasInitFireBase"); i++) { System.Threading.Thread.Sleep(10); game.Do("wait 0.05"); }
+            for (int i = 0; i < 500 && Get(tracking, "firebase_dependencyStatus").ToString() != "Available"; i++) System.Threading.Thread.Sleep(10);
+            game.Do("wait 0.05");
             Win(game);
             Assert.Equal(new[] { "Complete Level 1", "Start Level 2" }, Rec(game, GA, "ProgressionEvents").Select(e => Get(e, "Status") + " " + Get(e, "Progression01") + " " + Get(e, "Score")));
             Assert.Contains("Complete Level", Rec(game, "Facebook.Unity.FB", "LoggedAppEvents", "Name"));
