@@ -43,6 +43,13 @@ namespace RalraLia
             Push(name, initParams);
         }
 
+        // the open popup on top, or null
+        private PopupBase Top()
+        {
+            mPopups.RemoveAll(x => x == null);
+            return mPopups.Count > 0 ? mPopups[mPopups.Count - 1] : null;
+        }
+
         public bool HavePopup()
         {
             mPopups.RemoveAll(x => x == null);
@@ -61,9 +68,9 @@ namespace RalraLia
 
         public void PopTop()
         {
-            if (HavePopup() && mPopups.Count > 0)
+            if (Top() != null)
             {
-                mPopups[mPopups.Count - 1].Pop();
+                Top().Pop();
             }
         }
 
@@ -99,9 +106,9 @@ namespace RalraLia
         {
             if (Input.GetKeyDown(KeyCode.Escape))
             {
-                if (HavePopup() && mPopups.Count > 0)
+                if (Top() != null)
                 {
-                    mPopups[mPopups.Count - 1].Pop(true);
+                    Top().Pop(true);
                 }
                 else if (!mIsLocked)
                 {
