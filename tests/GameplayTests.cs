@@ -62,7 +62,8 @@ namespace IdleKnife.Tests
             // a knife flies on a line through the tapped point, world (2, 1.5) beside the fruit
             Assert.Contains(All(game, "KnifeController"), k => Math.Abs((2 - Pos(k, "x")) * Dir(k, "y") - (1.5f - Pos(k, "y")) * Dir(k, "x")) < 0.05f);
             var bar = Get(Get(All(game, "MainMenu")[0], "TapPowerProgress"), "transform");
-            game.Do("tap 369 791", "tap 369 791", "tap 369 791", "tap 369 791", "wait 0.2");
+            // the fruit's exact centre throws like any other point of it
+            game.Do("tap 360 790", "tap 369 791", "tap 369 791", "tap 369 791", "wait 0.2");
             Assert.True(Bar(bar) > 0.3f, "quick taps fill the tap power bar");
             game.Do("wait 1");
             Assert.Equal(0f, Bar(bar));

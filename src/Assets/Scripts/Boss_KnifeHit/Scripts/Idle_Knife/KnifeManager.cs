@@ -212,9 +212,10 @@ namespace Idle_Knife
                         {
                             normal = Vector3.right;
                         }
+                        Vector3 dir = -normal.normalized;
                         normal = Vector3.Cross(normal, Vector3.forward).normalized;
                         Vector3 posOffset = pos - normal * 7f;
-                        KnifeController.FindStartPos(ref posOffset, (pos - ec.transform.position).normalized, normal);
+                        KnifeController.FindStartPos(ref posOffset, dir, normal);
                         KnifeController newKnife = Instantiate(KnifePrefab[mTapKnifeIndex], posOffset, Quaternion.identity);
                         newKnife.Throw(normal.normalized, 20f, 4f);
                     }
