@@ -91,7 +91,8 @@ namespace IdleKnife.Tests
             Assert.Equal(new[] { "PopupEnemyReward" }, game.Popups());
             Assert.Equal("Enemy 3 defeated!", game.Text("RewardText"));
             int before = int.Parse(game.Text("SoftCurrencyText"));
-            game.Do("click ClaimButton", "wait 0.5");
+            // a second press on the closing popup pays nothing
+            game.Do("click ClaimButton", "click ClaimButton", "wait 0.5");
             // level 3's reward: 500 * 1.45^2 * 0.05 + 3 * 50
             Assert.Equal(before + 203, int.Parse(game.Text("SoftCurrencyText")));
             game.Do("wait 2");
@@ -114,6 +115,7 @@ namespace IdleKnife.Tests
             game.DefeatEnemy();
             game.Do("wait 6");
             Assert.Equal("PopupReward", game.Popups().Last());
+            Assert.Equal("Enemy 5 defeated!", game.Text("RewardText"));
             Assert.Equal("x2", game.Text("CooldownText #1"));
             game.Do("network off", "click AdsButton", "wait 0.5");
             Assert.Equal("PopupNoInternet", game.Popups().Last());

@@ -302,7 +302,7 @@ namespace Idle_Knife
                         ManualSingletonMono<BoosterManager>.instance.AddBooster((BoosterManager.eBoosterType)boosterIndex, 1);
                         SingletonMono<GameManager>.instance.AddSoftCurrency(FormularManager.GetLastReward());
 
-                         SingletonMono<PopupManager>.instance.Push("PopupReward", new object[]{(BoosterManager.eBoosterType)boosterIndex, SingletonMono<GameManager>.instance.CurrentLevel()});
+                         SingletonMono<PopupManager>.instance.Push("PopupReward", new object[]{(BoosterManager.eBoosterType)boosterIndex, SingletonMono<GameManager>.instance.CurrentLevel() - 1});
                     }
                     else
                     {

@@ -9,7 +9,21 @@ namespace RalraLia
         public Image FadeBG;
         public Transform BG;
 
-        protected bool mIsClosing;
+        private bool mClosing;
+
+        // a closing popup takes no more presses
+        protected bool mIsClosing
+        {
+            get { return mClosing; }
+            set
+            {
+                mClosing = value;
+                foreach (Button button in GetComponentsInChildren<Button>())
+                {
+                    button.interactable = !value;
+                }
+            }
+        }
 
         public bool IsClosing
         {
