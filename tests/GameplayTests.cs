@@ -86,6 +86,7 @@ namespace IdleKnife.Tests
             using var game = At(2);
             game.Do("wait 0.5");
             Assert.Equal("1 (green) 2 (green) 3 (green) 4", game.StageBar());
+            Assert.EndsWith("BG_3", (string)Get(Get(Get(All(game, "BackgroudManager")[0], "Background"), "sprite"), "name"));
             game.DefeatEnemy();
             Assert.Null(Enemy(game));
             Assert.Equal(new[] { "PopupEnemyReward" }, game.Popups());

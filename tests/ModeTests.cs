@@ -153,6 +153,7 @@ namespace IdleKnife.Tests
             using (var g = At(6))
             {
                 g.Do("wait 1");
+                Assert.True((bool)Ads(g, "BannerShown"));
                 g.DefeatEnemy();
                 g.Do("wait 4");
                 Assert.True((bool)Ads(g, "BannerShown"));

@@ -192,7 +192,7 @@ namespace IdleKnife.Tests
         [Fact]
         public void AchievementFollowsTheLevelLightsTheBadgeAndPaysDiamonds()
         {
-            using var g = new Game(Save(3));
+            using var g = new Game(Save(2));
             g.Do("wait 1.5");
             Assert.False(Badge(g));
             Defeat(g);

@@ -51,6 +51,7 @@ namespace Idle_Knife
         {
             IronSourceEventHandler.instance.onRewardAds += OnRewardAds;
             IronSourceEventHandler.instance.InitAds(AppKey);
+            SingletonMono<GameManager>.instance.CheckCanShowBanner();
         }
 
         private void OnRewardAds(IronSourcePlacement placement)

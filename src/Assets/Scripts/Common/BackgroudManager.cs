@@ -8,6 +8,11 @@ namespace Idle_Knife
         public SpriteRenderer Background;
         public Sprite[] Backgrounds;
 
+        private void Start()
+        {
+            ChangeBG();
+        }
+
         public void ChangeBG()
         {
             if (Background == null || Backgrounds == null || Backgrounds.Length == 0)

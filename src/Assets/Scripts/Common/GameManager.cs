@@ -318,7 +318,7 @@ namespace Idle_Knife
 
         public void SetLevel(int level)
         {
-            Singleton<AchievementManager>.instance.SetProgress(eAchievementType.CompleteLevel, level-1);
+            Singleton<AchievementManager>.instance.SetProgress(eAchievementType.CompleteLevel, level);
 
             mSaveData.GameLevel = level;
         }
