@@ -219,6 +219,7 @@ namespace UnityEngine
         internal MonoBehaviour mOwner;
         internal object mWait;
         internal float mResumeTime;
+        internal int mFrame;
         internal bool mDone, mStopped;
     }
 

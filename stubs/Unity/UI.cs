@@ -185,6 +185,24 @@ namespace UnityEngine.UI
     {
         public int constraintCount;
     }
+
+    // places its active children side by side from its left edge, each at its own size, as Unity's layout
+    // rebuild does before the frame is drawn
+    public class HorizontalLayoutGroup : MonoBehaviour
+    {
+        void LateUpdate()
+        {
+            float x = 0;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                var child = (RectTransform)transform.GetChild(i);
+                if (!child.gameObject.activeSelf) continue;
+                child.anchorMin = child.anchorMax = new Vector2(0, 1);
+                child.anchoredPosition = new Vector2(x + child.sizeDelta.x * child.pivot.x, -child.sizeDelta.y * (1 - child.pivot.y));
+                x += child.sizeDelta.x;
+            }
+        }
+    }
 }
 
 namespace TMPro
