@@ -47,18 +47,32 @@ namespace IdleKnife.Tests
 
         static float TimeScale(Game game) { return (float)game.Static("UnityEngine", "UnityEngine.Time", "timeScale"); }
 
+        // the knife cards stand side by side, 315 px each, from the left of the bottom strip; their upgrade buttons
+        // are at y 180 (the banner, from stage 6, lifts the menu by 60 px)
         [Fact]
         public void KnifeUpgradePaysRaisesDamageAndUnlocksTheNextKnife()
         {
-            using var game = Start(12, "1", 1, 6);
-            Assert.True(game.HasButton("KnifeUpgradeButton #3", false));
-            game.Do("click KnifeUpgradeButton 1");
-            Assert.Equal("Lv.2 - 1/s|Hit: 11|230|999.8K", Texts(game, "KnifeLevelText #1", "KnifeDescriptionText #1", "KnifePriceText #1", "SoftCurrencyText"));
-            game.Do("click KnifeUpgradeButton 2", "wait 0.5");
-            Assert.Equal(new[] { "PopupUnlockNewKnife" }, game.Popups());
-            Assert.Equal("Dagger|Lv.1 - 1/s|994.8K", Texts(game, "NameText", "KnifeLevelText #2", "SoftCurrencyText"));
-            Assert.True(game.HasButton("KnifeUpgradeButton #3"));
-            Assert.Empty(game.Exceptions);
+            using (var game = Start(12, "1", 1, 6))
+            {
+                Assert.True(game.HasButton("KnifeUpgradeButton #3", false));
+                game.Do("tap 157 180");
+                Assert.Equal("Lv.2 - 1/s|Hit: 11|230|999.8K", Texts(game, "KnifeLevelText #1", "KnifeDescriptionText #1", "KnifePriceText #1", "SoftCurrencyText"));
+                game.Do("tap 472 180", "wait 0.5");
+                Assert.Equal(new[] { "PopupUnlockNewKnife" }, game.Popups());
+                Assert.Equal("Dagger|Lv.1 - 1/s|994.8K", Texts(game, "NameText", "KnifeLevelText #2", "SoftCurrencyText"));
+                Assert.True(game.HasButton("KnifeUpgradeButton #3"));
+                // dragging the strip past the knife cards highlights the upgrade tab
+                game.Do("click OKButton", "wait 0.5");
+                for (int i = 0; i < 4; i++) game.Do("drag 700 300", "drag 20 300", "release");
+                Assert.Equal("Knives (1, 1, 1, 0.5)|Upgrade", Texts(game, "KnifeTabLabel", "UpgradeTabLabel"));
+                Assert.Empty(game.Exceptions);
+            }
+            // the knife tab opens with the newest knife in view, beside the one before it
+            using (var game = Start(12, "1,1,1", 1, 6))
+            {
+                game.Do("tap 472 180");
+                Assert.Equal("Lv.1 - 1/s|Lv.2 - 1/s", Texts(game, "KnifeLevelText #2", "KnifeLevelText #3"));
+            }
         }
 
         [Fact]
