@@ -61,8 +61,10 @@ namespace IdleKnife.Tests
                 Assert.Equal(new[] { "PopupUnlockNewKnife" }, game.Popups());
                 Assert.Equal("Dagger|Lv.1 - 1/s|994.8K", Texts(game, "NameText", "KnifeLevelText #2", "SoftCurrencyText"));
                 Assert.True(game.HasButton("KnifeUpgradeButton #3"));
-                // dragging the strip past the knife cards highlights the upgrade tab
-                game.Do("click OKButton", "wait 0.5");
+                // dragging the strip past the knife cards highlights the upgrade tab; a drag begun on a card's button
+                // does not upgrade
+                game.Do("click OKButton", "wait 0.5", "drag 472 180", "drag 400 180", "wait 1", "release");
+                Assert.Equal("Lv.1 - 1/s", game.Text("KnifeLevelText #2"));
                 for (int i = 0; i < 4; i++) game.Do("drag 700 300", "drag 20 300", "release");
                 Assert.Equal("Knives (1, 1, 1, 0.5)|Upgrade", Texts(game, "KnifeTabLabel", "UpgradeTabLabel"));
                 Assert.Empty(game.Exceptions);
@@ -78,15 +80,19 @@ namespace IdleKnife.Tests
         [Fact]
         public void EveryTenthKnifeLevelIsABigOfferByAdOrFreeForVipAndEvolvesTheKnife()
         {
-            using (var game = Start(12, "9", 1, 6))
+            // holding the card's button repeats the upgrade up to the offer, whose popup then stops the hold
+            using (var game = Start(12, "7", 1, 6))
             {
+                game.Do("drag 157 180", "wait 2", "release", "wait 0.5");
                 Assert.Equal("Big Offer", game.Text("KnifePriceText #1"));
-                game.Do("network off", "click KnifeUpgradeButton 1", "click AdsButton", "wait 0.5");
+                Assert.Equal(new[] { "PopupUnlockWithAds" }, game.Popups());
+                var money = game.Text("SoftCurrencyText");
+                game.Do("network off", "click AdsButton", "wait 0.5");
                 Assert.Equal(new[] { "PopupUnlockWithAds", "PopupNoInternet" }, game.Popups());
                 Assert.Equal("Lv.9 - 1/s", game.Text("KnifeLevelText #1"));
                 game.Do("click OKButton", "network on", "click AdsButton", "wait 0.5");
                 Assert.Equal(new[] { "PopupKnifeEvolution" }, game.Popups());
-                Assert.Equal("2 knives per second!|Lv.10 - 2/s|1M", Texts(game, "DescriptionText", "KnifeLevelText #1", "SoftCurrencyText"));
+                Assert.Equal("2 knives per second!|Lv.10 - 2/s|" + money, Texts(game, "DescriptionText", "KnifeLevelText #1", "SoftCurrencyText"));
                 Assert.Empty(game.Exceptions);
             }
             using (var game = Start(152, "10,19,29,39,49", 1, 6, ",\"PurchaseVIP\":true"))

@@ -229,7 +229,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> sKeysDown = new HashSet<KeyCode>();
         static bool sPressed, sDragging;
         static Vector2 sPosition;
-        static GameObject sPressTarget, sDragTarget, sClickTarget;
+        static GameObject sPressTarget, sDragTarget, sClickTarget, sOver;
 
         public static Touch[] touches { get { return sTouches; } }
         public static bool GetKeyDown(KeyCode key) { return sKeysDown.Contains(key); }
@@ -264,6 +264,7 @@ namespace UnityEngine
                         sPressTarget = Execute<IPointerDownHandler>(hit, data, (h, d) => h.OnPointerDown(d));
                         sClickTarget = Handler<IPointerClickHandler>(hit);
                         sDragTarget = Handler<IDragHandler>(hit);
+                        sOver = hit;
                         break;
                     case Kind.Move:
                         sPosition = e.Item2;
@@ -274,6 +275,9 @@ namespace UnityEngine
                         {
                             sDragging = true;
                             Execute<IBeginDragHandler>(sDragTarget, data, (h, d) => h.OnBeginDrag(d));
+                            // a press that turns into another object's drag ends there: the pressed object gets PointerUp
+                            if (sPressTarget != sDragTarget) Execute<IPointerUpHandler>(sPressTarget, data, (h, d) => h.OnPointerUp(d));
+                            sPressTarget = null;
                         }
                         Execute<IDragHandler>(sDragTarget, data, (h, d) => h.OnDrag(d));
                         break;
@@ -291,6 +295,7 @@ namespace UnityEngine
                             Execute<IPointerClickHandler>(sClickTarget, data, (h, d) => h.OnPointerClick(d));
                         }
                         sPressTarget = sDragTarget = sClickTarget = null;
+                        Hover(null, data);
                         break;
                     case Kind.Click:
                         data.pointerPress = e.Item3;
@@ -303,7 +308,21 @@ namespace UnityEngine
                         break;
                 }
             }
+            if (sPressed) Hover(RaycastUI(sPosition), new PointerEventData { position = sPosition, pressPosition = sPosition });
             sTouches = touchList.ToArray();
+        }
+
+        // while a finger is down, the objects it is no longer over (up to the one they share with the new one) get PointerExit
+        static void Hover(GameObject over, PointerEventData data)
+        {
+            for (var t = sOver != null ? sOver.transform : null; t != null; t = t.mParent)
+            {
+                var shared = false;
+                for (var o = over != null ? over.transform : null; o != null && !shared; o = o.mParent) shared = o == t;
+                if (shared) break;
+                if (t.gameObject.GetComponent<IPointerExitHandler>() != null) Execute<IPointerExitHandler>(t.gameObject, data, (h, d) => h.OnPointerExit(d));
+            }
+            sOver = over;
         }
 
         internal static void EndFrame() { sKeysDown.Clear(); }
