@@ -208,7 +208,7 @@ namespace IdleKnife.Tests
         public void HoldingAnUpgradeButtonRepeatsAndUiPartsShow()
         {
             using var g = At(4);
-            g.Do("wait 1", "click UpgradeTabButton", "wait 1", "drag 240 410", "wait 1");
+            g.Do("wait 1", "click UpgradeTabButton", "wait 1", "drag 600 410", "wait 1");
             int held = int.Parse(g.Text("StatLevelText #1")[3..]);
             g.Do("release", "wait 1");
             Assert.True(held > 3);
