@@ -115,6 +115,8 @@ namespace Idle_Knife
             {
                 mData.Is5Quest = SingletonMono<TimeBossManager>.instance.IsTimeBossUnlock();
                 mData.CurrentDay = DateTime.UtcNow.DayOfYear;
+                Array.Resize(ref mData.ClaimedData, ConfigData.Length);
+                mCanClaim = new bool[mData.ClaimedData.Length];
 
                 for (int i = 0; mData.ProgressData != null && i < mData.ProgressData.Length; i++)
                 {

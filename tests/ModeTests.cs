@@ -15,8 +15,8 @@ namespace IdleKnife.Tests
         // 1M oranges and 100 diamonds
         static Game At(int level, params (string, string)[] more) => Start(Game.Level(level).Replace("0,\"Exponent\":0}", "1,\"Exponent\":6},\"HardCurrency\":100"), more);
 
-        static (string, string) Away(double hours) => ("offlinegold", "{\"OfflineGoldDate\":\"" + DateTime.UtcNow.AddHours(-hours) + "\"}");
-        static (string, string) Boss(double hours) => ("timeboss", "{\"LastPlayDay\":\"" + DateTime.UtcNow.AddHours(-hours) + "\"}");
+        static (string, string) Away(double hours) => ("offlinegold", "{\"OfflineGoldDate\":\"" + DateTime.UtcNow.AddHours(-hours).ToString(CultureInfo.InvariantCulture) + "\"}");
+        static (string, string) Boss(double hours) => ("timeboss", "{\"LastPlayDay\":\"" + DateTime.UtcNow.AddHours(-hours).ToString(CultureInfo.InvariantCulture) + "\"}");
         static int Seconds(string shown) => (int)TimeSpan.Parse(shown, CultureInfo.InvariantCulture).TotalSeconds;
 
         static double Value(string shown)
@@ -63,11 +63,29 @@ namespace IdleKnife.Tests
         [Fact]
         public void TimeBossWaitsEightHoursOpensAtLevel35AndEndsWhenTimeRunsOut()
         {
-            using (var g = At(35, Boss(7)))
+            // the save's date reads the same on a device with another date format
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
+                using var g = At(35, Boss(7));
                 g.Do("wait 2", "click TimeBossButton", "wait 1");
                 Assert.InRange(Seconds(g.Text("TimeBossLabel")), 3600 - 5, 3600);
                 Assert.Empty(g.Popups());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            // the wait (in real time) ends while the menu is shown
+            using (var g = At(35, Boss(8 - 2 / 3600.0)))
+            {
+                g.Do("wait 0.5");
+                Assert.False(g.HasButton("TimeBossButton"));
+                System.Threading.Thread.Sleep(2500);
+                g.Do("wait 0.1");
+                Assert.Equal("TIME BOSS", g.Text("TimeBossLabel"));
+                Assert.True(g.HasButton("TimeBossButton"));
             }
             using (var g = At(35, Boss(8.01)))
             {

@@ -105,7 +105,7 @@ namespace Idle_Knife
 
         public bool OnKnifeHit(BigInteger dmg, Vector3 dir, bool isBooster, int numKnife,  float minDmg)
         {
-            if (mHP < 0)
+            if (mHP <= 0)
             {
                 return false;
             }
@@ -116,7 +116,7 @@ namespace Idle_Knife
             mHP -= dmg;
      
 
-            if (mHP < 0)
+            if (mHP <= 0)
             {
                 LevelManager.instance.EventEnemyDestroyed -= OnEnemyDestroyed;
                 DestroyWoodShied();

@@ -474,6 +474,8 @@ namespace Idle_Knife
         const int NOTIFICATION_HOUR = 8;
         const int NOTIFICATION_DAYS = 7;
         const long NOTIFICATION_INTERVAL = 43200000;
+        // when the notifications were scheduled: clearing cancels the ids counted from it
+        DateTime mNotificationTime;
         readonly string[] NOTIFICATION_LIST = {
             "Time to relax a little bit. You earned it!",
             "Let's give yourself some me-time!",
@@ -488,7 +490,7 @@ namespace Idle_Knife
         public void scheduleNotification()
         {
             Debug.Log("ZENNOREL - NOTIFY SCHEDULE");
-            DateTime dtNow = DateTime.Now;
+            DateTime dtNow = mNotificationTime = DateTime.Now;
             int id = 1;
 
             long nextMs = 0;
@@ -535,7 +537,7 @@ namespace Idle_Knife
         public void clearNotification()
         {
             Debug.Log("ZENNOREL - NOTIFY CLEAR");
-            DateTime dtNow = DateTime.Now;
+            DateTime dtNow = mNotificationTime;
             int id = 1;
             //clear morning if haven't
             if (dtNow.Hour < NOTIFICATION_HOUR)

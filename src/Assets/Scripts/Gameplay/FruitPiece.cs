@@ -8,6 +8,8 @@ namespace Idle_Knife
 
         private float mAngleVelocity;
 
+        private Mesh mMesh;
+
         public void Init(Vector3 direction)
         {
 
@@ -33,7 +35,7 @@ namespace Idle_Knife
             var oldPos = transform.position;
             transform.position = center;
             var meshFilter = gameObject.GetComponent<MeshFilter>();
-            var mesh = meshFilter.mesh;
+            var mesh = mMesh = meshFilter.mesh;
             var verticles = mesh.vertices;
             for (int i = 0; i < verticles.Length; i++)
             {
@@ -43,6 +45,11 @@ namespace Idle_Knife
             mesh.RecalculateBounds();
             meshFilter.mesh = mesh;
             Destroy(GetComponent<PolygonCollider2D>());
+        }
+
+        private void OnDestroy()
+        {
+            Destroy(mMesh);
         }
         void Update()
         {

@@ -75,9 +75,9 @@ public class CoconutController : EnemyController {
         }
         float ratio = 1.35f;
         if (knife.IsCrited) {
-            GameManager.instance.GenerateTextFX(string.Format("-{0}", knife.Power.ToDisplayString()), knife.transform.position + new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(-0.2f, 0.2f), -1), Color.red, (int)(50 * ratio));
+            GameManager.instance.GenerateTextFX(string.Format("-{0}", dmg.ToDisplayString()), knife.transform.position + new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(-0.2f, 0.2f), -1), Color.red, (int)(50 * ratio));
         } else {
-            GameManager.instance.GenerateTextFX(string.Format("-{0}", knife.Power.ToDisplayString()), knife.transform.position + new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(-0.2f, 0.2f), -1), new Color(186f / 255f, 235f / 255f, 182f / 255f), (int)(40 * ratio));
+            GameManager.instance.GenerateTextFX(string.Format("-{0}", dmg.ToDisplayString()), knife.transform.position + new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(-0.2f, 0.2f), -1), new Color(186f / 255f, 235f / 255f, 182f / 255f), (int)(40 * ratio));
         }
         base.OnKnifeHit(knife.Direction);
         if (EventCoconutHPChanged != null) {

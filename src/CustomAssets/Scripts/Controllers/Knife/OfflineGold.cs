@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using RalraLia;
 using UnityEngine;
 
@@ -39,7 +40,7 @@ namespace Idle_Knife
             Singleton<DailyQuestManager>.instance.CheckNewDay();
             Singleton<DailyRewardManager>.instance.CheckReward();
 
-            DateTime currentDate = DateTime.Parse(mData.OfflineGoldDate);
+            DateTime currentDate = DateTime.Parse(mData.OfflineGoldDate, CultureInfo.InvariantCulture);
             int diffTime = (int)(DateTime.UtcNow - currentDate).TotalSeconds;
             diffTime = diffTime > 12 * 3600 ? 12 * 3600 : diffTime;
             if (diffTime >= 120)
@@ -55,7 +56,7 @@ namespace Idle_Knife
                         return !SingletonMono<PopupManager>.instance.HavePopup(); 
                     });
                     SingletonMono<PopupManager>.instance.Push("PopupOfflineGold", OfflineGoldValue, diffTime / 900);
-                    mData.OfflineGoldDate = DateTime.UtcNow.ToString();
+                    mData.OfflineGoldDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
                     OfflineGoldValue = 0;
                 }
                 else if(EventHaveOfflineGold != null)
@@ -69,7 +70,7 @@ namespace Idle_Knife
         {
             if (!focusStatus && mInited)
             {
-                mData.OfflineGoldDate = DateTime.UtcNow.ToString();
+                mData.OfflineGoldDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
             }
         }
         public static BigInteger GetOfflineGoldNumber(int seconds)
@@ -88,7 +89,7 @@ namespace Idle_Knife
             if (string.IsNullOrEmpty(data))
             {
                 mData = new OfflineGoldSaveData();
-                mData.OfflineGoldDate = DateTime.UtcNow.ToString();
+                mData.OfflineGoldDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
             }
             else
             {

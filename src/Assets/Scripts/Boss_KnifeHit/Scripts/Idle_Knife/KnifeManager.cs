@@ -148,6 +148,7 @@ namespace Idle_Knife
                 bool ok = KnifeController.FindDirection(newKnife.transform.position, out dir2,out dir);
                 if(!ok)
                 {
+                    Destroy(newKnife.gameObject);
                     return;
                 }
                 bool left = Random.Range(0, 100) < 50;
@@ -336,7 +337,7 @@ namespace Idle_Knife
                 pos += SingletonMono<LevelManager>.instance.transform.position;
                 KnifeController newKnife = Instantiate(BoosterKnifePrefab[1], pos, Quaternion.identity);
                 newKnife.Throw(-dir, 20f, distance, 0.1f / amount);
-                dir = Quaternion.Euler(new Vector3(0, 0, 360 / amount)) * dir;
+                dir = Quaternion.Euler(new Vector3(0, 0, 360f / amount)) * dir;
             }
         }
         private void GenerateAndThrowThreeKnife()
@@ -353,7 +354,7 @@ namespace Idle_Knife
                 pos += SingletonMono<LevelManager>.instance.transform.position;
                 KnifeController newKnife = Instantiate(BoosterKnifePrefab[0], pos, Quaternion.identity);
                 newKnife.Throw(-dir, 20f, distance, 0.1f / amount);
-                dir = Quaternion.Euler(new Vector3(0, 0, 360 / amount)) * dir;
+                dir = Quaternion.Euler(new Vector3(0, 0, 360f / amount)) * dir;
             }
         }
         public void PlayCooldownBooster()
@@ -376,7 +377,7 @@ namespace Idle_Knife
                 newKnifeOriginDir = Vector3.Lerp(newKnifeOriginDir, newKnifeTargetDir, 0.1f);
                 newKnife.Throw(newKnifeOriginDir, 20f, distance, 0.1f/amount);
                 Instantiate(SingletonMono<KnifeManager>.instance.KnifeTrail, newKnife.transform);
-                dir = Quaternion.Euler(new Vector3(0, 0, 360 / amount)) * dir;
+                dir = Quaternion.Euler(new Vector3(0, 0, 360f / amount)) * dir;
             }
         }
     }

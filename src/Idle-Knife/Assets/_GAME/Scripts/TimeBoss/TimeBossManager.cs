@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using RalraLia;
 using RalraLia.Localization;
 using UnityEngine.UI;
@@ -35,7 +36,7 @@ namespace Idle_Knife
             if (string.IsNullOrEmpty(data))
             {
                 mSaveData = new SaveGameData();
-                mSaveData.LastPlayDay = DateTime.UtcNow.AddDays(-1).ToString();
+                mSaveData.LastPlayDay = DateTime.UtcNow.AddDays(-1).ToString(CultureInfo.InvariantCulture);
             }
             else
             {
@@ -156,6 +157,10 @@ namespace Idle_Knife
                     SingletonUI<MainMenu>.instance.TimeBossButton.GetComponentInChildren<Text>().text =
                         ToTimeStr(remainSecond);
                 }
+                else if (IsTimeBossUnlock() && !SingletonUI<MainMenu>.instance.TimeBossButton.interactable)
+                {
+                    UpdateUI();
+                }
             }
         }
 
@@ -204,7 +209,7 @@ namespace Idle_Knife
 
         public void OnWin()
         {
-            mSaveData.LastPlayDay = DateTime.UtcNow.ToString();
+            mSaveData.LastPlayDay = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
         }
 
         public void NextLevel()
@@ -230,7 +235,7 @@ namespace Idle_Knife
 
         public int GetRemainTime()
         {
-            var lastPlayDay = DateTime.Parse(mSaveData.LastPlayDay);
+            var lastPlayDay = DateTime.Parse(mSaveData.LastPlayDay, CultureInfo.InvariantCulture);
             var time = new TimeSpan((DateTime.UtcNow - lastPlayDay).Ticks);
             if (time.TotalSeconds >= sRefreshTime)
             {
