@@ -224,6 +224,11 @@ namespace IdleKnife.Tests
             Assert.Equal(150, Diamonds(g));
             Assert.Equal("Max", Cell(g, "Engineer", "ClaimText"));
             Assert.Contains("not interactable", Claim(g, "Engineer"));
+            // a star for each tier: four for the booster achievement, five for the others
+            var element = g.Type("Assembly-CSharp", "Idle_Knife.AchievementElement");
+            var rows = (Array)g.Type("UnityEngine", "UnityEngine.Object").GetMethod("FindObjectsOfType").MakeGenericMethod(element).Invoke(null, null);
+            var stars = rows.Cast<object>().Select(e => ((Array)Get(e, "StarImage")).Cast<object>().Count(s => (bool)Get(Get(s, "gameObject"), "activeSelf")));
+            Assert.Equal(new[] { 4, 5, 5, 5 }, stars.OrderBy(n => n));
         }
 
         [Fact]

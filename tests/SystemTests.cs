@@ -87,6 +87,9 @@ namespace IdleKnife.Tests
                 game.Do("wait 1", "click CloseButton", "wait 0.5", "click SettingButton", "wait 0.5", "click LanguageButton", "wait 0.5", "click Language" + language + "Button", "wait 0.5");
             }
             Assert.Empty(game.Exceptions);
+            // the closed settings popup no longer listens
+            var localization = game.Static("Assembly-CSharp", "RalraLia.Singleton`1[[RalraLia.Localization.LocalizationManager, Assembly-CSharp]]", "instance");
+            Assert.DoesNotContain(((Delegate)Get(localization, "EventOnLanguageChanged")).GetInvocationList(), l => l.Target.Equals(null));
             var screen = game.Show();
             Assert.Equal(new[] { "DE", "Einstellungen", "Messer" }, new[] { "LanguageText", "Title", "KnifeTabLabel" }.Select(game.Text));
             Assert.DoesNotContain(": NONE", screen);

@@ -20,8 +20,11 @@ namespace Idle_Knife
         public Button UpgradeButton;
         public Text PriceText;
 
+        private Vector2 mPriceTextPosition;
+
         private void Start()
         {
+            mPriceTextPosition = PriceText.rectTransform.anchoredPosition;
             SingletonMono<GameManager>.instance.EventSoftCurrencyChanged += UpdateUI;
             ManualSingletonMono<BoosterManager>.instance.EventOnBoosterUnlock += UpdateUI;
             UpgradeButton.onClick.AddListener(() =>
@@ -36,6 +39,12 @@ namespace Idle_Knife
             UpgradeButton.gameObject.AddComponent<EventTrigger>();
             UpgradeButton.gameObject.AddComponent<HoldButton>();
             UpdateUI();
+        }
+
+        private void OnDestroy()
+        {
+            SingletonMono<GameManager>.instance.EventSoftCurrencyChanged -= UpdateUI;
+            ManualSingletonMono<BoosterManager>.instance.EventOnBoosterUnlock -= UpdateUI;
         }
 
         private void UpdateUI()
@@ -117,6 +126,8 @@ namespace Idle_Knife
                 LevelText.GetComponent<LocalizationText>().SetStringID(eLocalizationID.LEVEL, level + 1);
                 UpgradeButton.interactable = upgradePrice <= SingletonMono<GameManager>.instance.GetSoftCurrency();
                 PriceText.color = Color.white;
+                PriceText.rectTransform.anchoredPosition = mPriceTextPosition;
+                PriceText.transform.GetChild(0).gameObject.SetActive(true);
                 PriceText.text = upgradePrice.ToDisplayString();
                 PriceText.color = UpgradeButton.interactable ? Color.white : new Color(1, 1, 1, 0.5f);
             }

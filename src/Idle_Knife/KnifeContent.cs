@@ -76,6 +76,10 @@ namespace Idle_Knife
             {
                 SingletonMono<SoundManager>.instance.PlaySFX(SoundManager.SOUND_SFX.BTN_UPGRADE);
             }
+            else
+            {
+                return;
+            }
             mIsAdsUpdate = false;
             UpdateUI();
             FXUpgrade();

@@ -48,7 +48,10 @@ namespace Idle_Knife
                     SingletonMono<AdsManager>.instance.ShowVideo((AdsManager.AdsVideoEndError error) =>
                     {
                         Pop(false, true);
-                        reward *= 2;
+                        if (error == AdsManager.AdsVideoEndError.None)
+                        {
+                            reward *= 2;
+                        }
                         SingletonMono<GameManager>.instance.AddSoftCurrency(reward);
                         if (error == AdsManager.AdsVideoEndError.None)
                         {

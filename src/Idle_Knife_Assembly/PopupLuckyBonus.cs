@@ -57,7 +57,9 @@ namespace Idle_Knife
                 }  else if (GameManager.instance.IsInternetAvailable() && AdsManager.instance.IsVideoAvaiable ()) {
                     AdsManager.instance.ShowVideo ((error) => {
                         Pop (false, true);
-                        reward *= 2;
+                        if (error == AdsManager.AdsVideoEndError.None) {
+                            reward *= 2;
+                        }
                         GameManager.instance.AddSoftCurrency (reward);
 
                         if (error == AdsManager.AdsVideoEndError.None) {

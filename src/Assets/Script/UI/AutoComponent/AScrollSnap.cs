@@ -47,7 +47,7 @@ public class AScrollSnap : ScrollRect
         int index = GetCurrentIndex();
         if (index == mLastIndex)
         {
-            if (Mathf.Abs(endOffset - mBeginOffset) > content.sizeDelta.x * 5f / 100 / GetChildCount(content, false))
+            if (Mathf.Abs(endOffset - mBeginOffset) > content.sizeDelta.x * TriggerPercent / 100 / GetChildCount(content, false))
             {
                 if (endOffset < mBeginOffset)
                 {

@@ -73,10 +73,17 @@ namespace Idle_Knife
             });
 
             LanguageButton.GetComponentInChildren<Text>().text = Singleton<LocalizationManager>.instance.CurrentLanguage;
-            Singleton<LocalizationManager>.instance.EventOnLanguageChanged += () =>
-            {
-                LanguageButton.GetComponentInChildren<Text>().text = Singleton<LocalizationManager>.instance.CurrentLanguage;
-            };
+            Singleton<LocalizationManager>.instance.EventOnLanguageChanged += OnLanguageChanged;
+        }
+
+        private void OnLanguageChanged()
+        {
+            LanguageButton.GetComponentInChildren<Text>().text = Singleton<LocalizationManager>.instance.CurrentLanguage;
+        }
+
+        private void OnDestroy()
+        {
+            Singleton<LocalizationManager>.instance.EventOnLanguageChanged -= OnLanguageChanged;
         }
 
         private void OnClosePressed()

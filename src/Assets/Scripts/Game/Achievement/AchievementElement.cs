@@ -36,7 +36,7 @@ namespace Idle_Knife
             });
             int length = mData.Requirement.Length;
             {
-                for (int i = 0; i < length; i++)
+                for (int i = 0; i < StarImage.Length; i++)
                 {
                     StarImage[i].gameObject.SetActive(i < length);
                     StarImage[i].material = CanvasManager.instance.GrayscaleMat;

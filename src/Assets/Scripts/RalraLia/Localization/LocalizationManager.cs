@@ -53,16 +53,7 @@ namespace RalraLia.Localization
             PlayerPrefs.SetString(LANGUAGE_KEY, language);
             if (EventOnLanguageChanged != null)
             {
-                foreach (Action handler in EventOnLanguageChanged.GetInvocationList())
-                {
-                    // the listener of a destroyed object (a closed popup) is dropped
-                    if (handler.Target is UnityEngine.Object target && target == null)
-                    {
-                        EventOnLanguageChanged -= handler;
-                        continue;
-                    }
-                    handler();
-                }
+                EventOnLanguageChanged();
             }
         }
 

@@ -128,7 +128,7 @@ namespace RalraLia
             {
                 PopupManager.instance.gameObject.SetActive(false);
             }
-            else
+            else if (_info.stay_popup == false)
             {
                 PopupManager.instance.PopAllPopup();
             }
@@ -209,7 +209,7 @@ namespace RalraLia
 
                 if (step.delay > 0)
                 {
-                    yield return new WaitForSeconds(step.delay);
+                    yield return new WaitForSecondsRealtime(step.delay);
                 }
 
 
@@ -253,7 +253,7 @@ namespace RalraLia
 
                 if (step.delay_after > 0)
                 {
-                    yield return new WaitForSeconds(step.delay_after);
+                    yield return new WaitForSecondsRealtime(step.delay_after);
                 }
 
                 if (step.on_done_commands != null && step.on_done_commands.Count > 0)

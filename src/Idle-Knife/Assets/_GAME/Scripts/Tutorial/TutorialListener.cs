@@ -17,6 +17,11 @@ namespace RalraLia
             SingletonMono<TutorialManager>.instance.OnTutorialEvent += onTutorialEvent;
         }
 
+        private void OnDestroy()
+        {
+            SingletonMono<TutorialManager>.instance.OnTutorialEvent -= onTutorialEvent;
+        }
+
         private void Start()
         {
             if (!forceEnable)
