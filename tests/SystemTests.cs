@@ -148,6 +148,50 @@ namespace IdleKnife.Tests
         }
 
         [Fact]
+        public void LeaderboardShowsSixEntriesWhenThePlayerIsNotInTheFirstSixOrTheServerFails()
+        {
+            var server = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "LeaderboardServer.dll")) { RedirectStandardOutput = true });
+            try
+            {
+                Assert.StartsWith("listening", server.StandardOutput.ReadLine());
+                for (int score = 2; score <= 7; score++) Board("request=update&user_id=20" + score + "&user_name=P" + score + "&user_score=" + score);
+                using var game = new Game(Game.Saved(("game_data", Game.Level(0)), ("tutorial_save", Game.TutorialDone)));
+                game.Do("wait 1", "click FBButton", "wait 2");
+                Assert.Empty(game.Exceptions);
+                Assert.Equal(new[] { 7L, 6, 5, 4, 3, 1 }, Lines(game, "Score").Select(l => long.Parse(l.Split(": ")[1])));
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+            // a server that answers every request with an error status: made-up players fill the board
+            var failing = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 30002);
+            failing.Start();
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (true)
+                {
+                    using var client = await failing.AcceptTcpClientAsync();
+                    var stream = client.GetStream();
+                    await stream.ReadAsync(new byte[4096]);
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 500 Error\r\nContent-Length: 5\r\nConnection: close\r\n\r\nerror"));
+                }
+            });
+            try
+            {
+                using var game = new Game(Game.Saved(("game_data", Game.Level(3)), ("tutorial_save", Game.TutorialDone)));
+                game.Do("wait 1", "click FBButton", "wait 2");
+                Assert.Empty(game.Exceptions);
+                Assert.Equal(6, Lines(game, "Score").Length);
+            }
+            finally
+            {
+                failing.Stop();
+            }
+        }
+
+        [Fact]
         public void ProgressCurrenciesBoostersSettingsAndQuestsSurviveARestart()
         {
             using var game = At(2, ",\"HardCurrency\":40");

@@ -63,7 +63,7 @@ namespace UnityEngine
         }
     }
 
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         volatile bool mDone;
         byte[] mBytes;
@@ -82,6 +82,7 @@ namespace UnityEngine
         // an image is kept as a blank texture named after where it came from
         public Texture2D texture { get { return mTexture ?? (mTexture = new Texture2D { name = url }); } }
         public override bool keepWaiting { get { return !mDone; } }
+        public void Dispose() { mBytes = null; }
     }
 }
 
@@ -96,16 +97,19 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : System.IDisposable
     {
         public readonly string url;
         public int timeout;
         public DownloadHandler downloadHandler = new DownloadHandler();
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
+        public bool isHttpError { get; private set; }
 
         UnityWebRequest(string url) { this.url = url; }
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri); }
+
+        public void Dispose() { downloadHandler.mData = null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -115,6 +119,7 @@ namespace UnityEngine.Networking
                 downloadHandler.mData = data;
                 error = err;
                 isNetworkError = err != null && data == null;
+                isHttpError = err != null && data != null;
                 op.mDone = true;
             });
             return op;

@@ -183,11 +183,12 @@ public class FBHelper
 
     static IEnumerator LoadImgEnumerator(string imgURL, System.Action<Texture> callback)
     {
-        WWW www = new WWW(imgURL);
+        using WWW www = new WWW(imgURL);
         yield return www;
         if (www.error != null)
         {
             Debug.LogError(string.Empty + imgURL + "|" + www.error);
+            callback(null);
             yield break;
         }
         callback(www.texture);

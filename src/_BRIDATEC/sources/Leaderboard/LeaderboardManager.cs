@@ -110,11 +110,11 @@ public class LeaderboardManager : MonoBehaviour
 
         uri += Base64URL(parame);
 
-        UnityWebRequest uwr = UnityWebRequest.Get(uri);
+        using UnityWebRequest uwr = UnityWebRequest.Get(uri);
         uwr.timeout = 2;
         yield return uwr.SendWebRequest();
 
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             Debug.Log("Error While Sending: " + uwr.error);
             RefreshLeaderboard(false);
@@ -146,11 +146,12 @@ public class LeaderboardManager : MonoBehaviour
             randomScore.Add(i);
         }
 
+        List<string> fbIDs = new List<string>(LEADERBOARD_DEFAULT_FBID);
         for (int i = 0; i < numEntry; i++)
         {
-            int index = UnityEngine.Random.Range(0, LEADERBOARD_DEFAULT_FBID.Count);
-            string thisFBID = LEADERBOARD_DEFAULT_FBID[index];
-            LEADERBOARD_DEFAULT_FBID.RemoveAt(index);
+            int index = UnityEngine.Random.Range(0, fbIDs.Count);
+            string thisFBID = fbIDs[index];
+            fbIDs.RemoveAt(index);
 
             long thisScore = this.MyLeaderboardEntry.Score;
             if (!bIsSmaller)
@@ -234,7 +235,7 @@ public class LeaderboardManager : MonoBehaviour
 
                 for (int i = 0; i < thisTotalEntry; i++)
                 {
-                    if (i + _totalFake >= LEADERBOARD_TOTAL_ENTRY) { break; }
+                    if (i + _totalFake >= LEADERBOARD_TOTAL_ENTRY || dataEntry >= OtherLeaderboardEntry.Count) { break; }
                     string[] allInfoEntry = allEntryData[i].Split(new string[] { "!&" }, System.StringSplitOptions.None);
                     string fbID = allInfoEntry[0];
                     string fbName = allInfoEntry[1];
@@ -340,7 +341,7 @@ public class LeaderboardManager : MonoBehaviour
         Debug.Log("LB - SUBMIT SCORE " + parames);
         url += Base64URL(parames);
 
-        UnityWebRequest uwr = UnityWebRequest.Get(url);
+        using UnityWebRequest uwr = UnityWebRequest.Get(url);
         uwr.timeout = 2;
         yield return uwr.SendWebRequest();
 

@@ -88,14 +88,14 @@ public class LeaderboardEntry : MonoBehaviour
         {
             fbBorder.texture = Resources.Load<Texture>("lb_avatar_border_me");
             fbScoreBG.sprite = Resources.Load<Sprite>("lb_avatar_score_bg_me");
-            this.transform.localScale += new Vector3(0.25f, 0.25f, 0);
+            this.transform.localScale = new Vector3(1.25f, 1.25f, 1f);
             IsUser = 1;
         }
         else
         {
             fbBorder.texture = Resources.Load<Texture>("lb_avatar_border");
             fbScoreBG.sprite = Resources.Load<Sprite>("lb_avatar_score_bg");
-            this.transform.localScale -= new Vector3(0.25f, 0.25f, 0);
+            this.transform.localScale = Vector3.one;
             IsUser = 0;
         }
     }
