@@ -78,11 +78,11 @@ namespace IdleKnife.Tests
                 CultureInfo.CurrentCulture = culture;
             }
             // the wait (in real time) ends while the menu is shown
-            using (var g = At(35, Boss(8 - 2 / 3600.0)))
+            using (var g = At(35, Boss(8 - 4 / 3600.0)))
             {
                 g.Do("wait 0.5");
                 Assert.False(g.HasButton("TimeBossButton"));
-                System.Threading.Thread.Sleep(2500);
+                System.Threading.Thread.Sleep(4500);
                 g.Do("wait 0.1");
                 Assert.Equal("TIME BOSS", g.Text("TimeBossLabel"));
                 Assert.True(g.HasButton("TimeBossButton"));

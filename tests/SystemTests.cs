@@ -286,16 +286,21 @@ namespace IdleKnife.Tests
         [Fact]
         public void AnalyticsGetLevelBoosterAndTimeBossEvents()
         {
-            using var game = At(1);
             // Firebase reports its dependencies on a worker thread (TrackingManager.Init's ContinueWith)
-            var tracking = game.Static("Assembly-CSharp", "RalraLia.SingletonMono`1[[TrackingManager, Assembly-CSharp]]", "instance");
-            for (int i = 0; i < 500 && Get(tracking, "firebase_dependencyStatus").ToString() != "Available"; i++) System.Threading.Thread.Sleep(10);
+            Action<Game> firebaseReady = g =>
+            {
+                var tracking = g.Static("Assembly-CSharp", "RalraLia.SingletonMono`1[[TrackingManager, Assembly-CSharp]]", "instance");
+                for (int i = 0; i < 500 && Get(tracking, "firebase_dependencyStatus").ToString() != "Available"; i++) System.Threading.Thread.Sleep(10);
+            };
+            using var game = At(1);
+            firebaseReady(game);
             game.Do("wait 0.05");
             Win(game);
             Assert.Equal(new[] { "Complete Level 1", "Start Level 2" }, Rec(game, GA, "ProgressionEvents").Select(e => Get(e, "Status") + " " + Get(e, "Progression01") + " " + Get(e, "Score")));
             Assert.Contains("Complete Level", Rec(game, "Facebook.Unity.FB", "LoggedAppEvents", "Name"));
             Assert.Contains("finish_level_1", Rec(game, Firebase, "LoggedEvents", "Name"));
             using var boss = At(40, "", false);
+            firebaseReady(boss);
             boss.Do("wait 1", "click BoosterButton_Rocket", "wait 0.5", "click TimeBossButton", "wait 0.5", "click YesButton", "wait 0.5");
             Assert.Contains("Use Booster Rocket", Rec(boss, GA, "DesignEvents", "EventName"));
             Assert.Contains("time_boss_enter", Rec(boss, Firebase, "LoggedEvents", "Name"));
