@@ -181,7 +181,9 @@ namespace IdleKnife.Tests
             try
             {
                 using var game = new Game(Game.Saved(("game_data", Game.Level(3)), ("tutorial_save", Game.TutorialDone)));
-                game.Do("wait 1", "click FBButton", "wait 2");
+                // each login makes up the board again, more often than the pool has ids for
+                game.Do("wait 1");
+                for (int i = 0; i < 21; i++) game.Do("click FBButton", "wait 2");
                 Assert.Empty(game.Exceptions);
                 Assert.Equal(6, Lines(game, "Score").Length);
             }
