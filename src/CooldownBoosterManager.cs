@@ -115,8 +115,7 @@ namespace Idle_Knife
         private string ToTimeStr(int second)
         {
             int min = second / 60;
-            string str = string.Format("{0:00}:{1:00}", min, second - min * 60);
-            return str;
+            return string.Format("{0:00}:{1:00}", min, second - min * 60);
         }
 
         public void Unlock()

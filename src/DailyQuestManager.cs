@@ -63,7 +63,7 @@ namespace Idle_Knife
             Daily4Config = Resources.Load<DailyQuestConfig>("Config/DailyQuestConfig");
             Daily5Config = Resources.Load<DailyQuestConfig>("Config/DailyQuestConfig2");
 
-            int num = 6;
+            int num = (int)eDailyQuestType.NUM;
             if (mData.ProgressData == null)
             {
                 mData.ProgressData = new long[num];
@@ -190,7 +190,7 @@ namespace Idle_Knife
                     ManualSingletonMono<BoosterManager>.instance.AddBooster(mBoosterCache[id], Mathf.RoundToInt(Config.Record[id].RewardAmount));
                     break;
                 case DailyRewardManager.DailyRewardType.Gold:
-                    SingletonMono<GameManager>.instance.AddSoftCurrency(FormularManager.GetReward() * (BigInteger) Config.Record[id].RewardAmount);
+                    SingletonMono<GameManager>.instance.AddSoftCurrency(FormularManager.GetReward() * Config.Record[id].RewardAmount);
                     break;
                 case DailyRewardManager.DailyRewardType.Diamond:
                     SingletonMono<GameManager>.instance.AddHardCurrency(Mathf.RoundToInt(Config.Record[id].RewardAmount));

@@ -100,7 +100,7 @@ namespace Idle_Knife
                     break;
                 case DailyRewardType.Gold:
                     BigInteger goldBefore = GameManager.instance.GetSoftCurrency();
-                    BigInteger goldAmount = (BigInteger)reward.Amount * FormularManager.GetBasicReward();
+                    BigInteger goldAmount = reward.Amount * FormularManager.GetBasicReward();
                     PopupManager.instance.Push("PopupOrangeDailyReward", new object[] { goldBefore, goldAmount });
                     GameManager.instance.AddSoftCurrency(goldAmount);
                     break;

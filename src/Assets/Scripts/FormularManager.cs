@@ -54,15 +54,15 @@ namespace Idle_Knife
 
         public static BigInteger GetTimeBossHP(int level)
         {
-            BigInteger basicHP = GameManager.instance.GetTotalDPS() * (BigInteger)(GetStatValue(eStat.CritChange) * GetStatValue(eStat.CritDamage) + (1 - GetStatValue(eStat.CritChange))) * (BigInteger)120f;
-            BigInteger bosterHP = BoosterManager.instance.GetMaxBoosterDmg() * (BigInteger)3f;
+            BigInteger basicHP = GameManager.instance.GetTotalDPS() * (GetStatValue(eStat.CritChange) * GetStatValue(eStat.CritDamage) + (1 - GetStatValue(eStat.CritChange))) * 120f;
+            BigInteger bosterHP = BoosterManager.instance.GetMaxBoosterDmg() * 3f;
 
             return basicHP + bosterHP;
         }
 
         public static BigInteger GetTimeBossReward(int level)
         {
-            return GetBasicReward() * (BigInteger)20;
+            return GetBasicReward() * 20;
         }
 
         public static BigInteger GetMaxHP()
@@ -96,25 +96,25 @@ namespace Idle_Knife
             sLastBasicReward = sBasicReward;
 
             int currentLevel = GameManager.instance.CurrentLevel();
-            sMaxHP = (BigInteger)500f * BigInteger.Pow((BigInteger)1.45f, Mathf.Min(currentLevel, 29));
+            sMaxHP = 500f * BigInteger.Pow(1.45f, Mathf.Min(currentLevel, 29));
             if (currentLevel >= 29)
-                sMaxHP *= BigInteger.Pow((BigInteger)1.35f, Mathf.Min(currentLevel - 29, 29));
+                sMaxHP *= BigInteger.Pow(1.35f, Mathf.Min(currentLevel - 29, 29));
             if (currentLevel >= 59)
-                sMaxHP *= BigInteger.Pow((BigInteger)1.30f, Mathf.Min(currentLevel - 59, 29));
+                sMaxHP *= BigInteger.Pow(1.30f, Mathf.Min(currentLevel - 59, 29));
             if (currentLevel >= 89)
-                sMaxHP *= BigInteger.Pow((BigInteger)1.28f, Mathf.Min(currentLevel - 89, 119));
+                sMaxHP *= BigInteger.Pow(1.28f, Mathf.Min(currentLevel - 89, 119));
             if (currentLevel >= 209)
-                sMaxHP *= BigInteger.Pow((BigInteger)1.19f, currentLevel - 209);
-            sReward = sMaxHP * (BigInteger)0.05f + (BigInteger)((currentLevel + 1) * 50);
+                sMaxHP *= BigInteger.Pow(1.19f, currentLevel - 209);
+            sReward = sMaxHP * 0.05f + (currentLevel + 1) * 50;
             sBasicReward = BigInteger.RoundToInt(sReward);
             if ((currentLevel + 1) % 5 == 0)
             {
                 int bossIndex = currentLevel / 5;
                 if (currentLevel < 28)
-                    sMaxHP *= (BigInteger)sEarlyBossFactor[bossIndex % sEarlyBossFactor.Length];
+                    sMaxHP *= sEarlyBossFactor[bossIndex % sEarlyBossFactor.Length];
                 else
-                    sMaxHP *= (BigInteger)sBossFactor[bossIndex % sBossFactor.Length];
-                sReward *= (BigInteger)(2 * sBossFactor[bossIndex % sBossFactor.Length]);
+                    sMaxHP *= sBossFactor[bossIndex % sBossFactor.Length];
+                sReward *= 2 * sBossFactor[bossIndex % sBossFactor.Length];
             }
             sReward = BigInteger.RoundToInt(sReward);
         }
@@ -142,7 +142,7 @@ namespace Idle_Knife
             {
                 case eStat.Power:
                     _value = _level;
-                    sKnifePowerValue = BigInteger.RoundToInt(BigInteger.Max((BigInteger)_level, (BigInteger)1.5f * BigInteger.Pow((BigInteger)1.17f, _level)));
+                    sKnifePowerValue = BigInteger.RoundToInt(BigInteger.Max(_level, 1.5f * BigInteger.Pow(1.17f, _level)));
                     break;
                 case eStat.SpawnNum:
                     _value = _level;
@@ -166,31 +166,31 @@ namespace Idle_Knife
         public static void UpdateStatUpgradePrice(eStat _stat)
         {
             int _level = GameManager.instance.GetStatLevel(_stat);
-            BigInteger _value = (BigInteger)0;
+            BigInteger _value = 0;
             switch (_stat)
             {
                 case eStat.Power:
-                    _value = BigInteger.RoundToInt(BigInteger.Max((BigInteger)_level, (BigInteger)2.2f * BigInteger.Pow((BigInteger)1.185f, _level) + (BigInteger)2.5f * BigInteger.Pow((BigInteger)1.1f, _level)));
+                    _value = BigInteger.RoundToInt(BigInteger.Max(_level, 2.2f * BigInteger.Pow(1.185f, _level) + 2.5f * BigInteger.Pow(1.1f, _level)));
                     break;
                 case eStat.SpawnNum:
                     _value = new BigInteger(5f, 4 * _level + (_level > 2 ? _level / 2 : 0));
                     break;
                 case eStat.SpawnRate:
-                    _value = new BigInteger(1f, 1 + 2 * (_level - 2) + ((_level - 1) > 3 ? (_level - 1) / 2 : 0) + ((_level - 1) > 4 ? (_level - 1) / 2 : 0)) * (BigInteger)5;
-                    if (_value < (BigInteger)5)
-                        _value = (BigInteger)5;
+                    _value = new BigInteger(1f, 1 + 2 * (_level - 2) + ((_level - 1) > 3 ? (_level - 1) / 2 : 0) + ((_level - 1) > 4 ? (_level - 1) / 2 : 0)) * 5;
+                    if (_value < 5)
+                        _value = 5;
                     break;
                 case eStat.OfflineGold:
-                    _value = new BigInteger(4f, 1 + 4 * (_level - 1)) * (BigInteger)100f;
+                    _value = new BigInteger(4f, 1 + 4 * (_level - 1)) * 100f;
                     break;
                 case eStat.CritChange:
-                    _value = BigInteger.RoundToInt(BigInteger.Max((BigInteger)1, (BigInteger)2f * BigInteger.Pow((BigInteger)2, _level * 2f)));
+                    _value = BigInteger.RoundToInt(BigInteger.Max(1, 2f * BigInteger.Pow(2, _level * 2f)));
                     break;
                 case eStat.CritDamage:
-                    _value = BigInteger.RoundToInt(BigInteger.Max((BigInteger)1, (BigInteger)2f * BigInteger.Pow((BigInteger)1.5f, _level * 2f)));
+                    _value = BigInteger.RoundToInt(BigInteger.Max(1, 2f * BigInteger.Pow(1.5f, _level * 2f)));
                     break;
             }
-            sUpgradePrice[(int)_stat] = (_value * (BigInteger)2f);
+            sUpgradePrice[(int)_stat] = (_value * 2f);
         }
 
         public static void UpdateKnifeValue(int knifeIndex)
@@ -198,16 +198,15 @@ namespace Idle_Knife
             if (knifeIndex < 0 || knifeIndex >= sKnifeUpdatePrice.Length)
                 return;
 
-            int currentLevel = GameManager.instance.GetKnifeLevel(knifeIndex);
-            currentLevel = Mathf.Max(1, GameManager.instance.GetKnifeLevel(knifeIndex));
-            sKnifePower[knifeIndex] = (BigInteger)10 * BigInteger.Pow((BigInteger)25, knifeIndex) * BigInteger.Pow((BigInteger)1.1f, currentLevel - 1);
-            sKnifeUpdatePrice[knifeIndex] = (BigInteger)100 * BigInteger.Pow((BigInteger)25, knifeIndex) * BigInteger.Pow((BigInteger)1.15f, currentLevel - 1) * (BigInteger)2f;
+            int currentLevel = Mathf.Max(1, GameManager.instance.GetKnifeLevel(knifeIndex));
+            sKnifePower[knifeIndex] = 10 * BigInteger.Pow(25, knifeIndex) * BigInteger.Pow(1.1f, currentLevel - 1);
+            sKnifeUpdatePrice[knifeIndex] = 100 * BigInteger.Pow(25, knifeIndex) * BigInteger.Pow(1.15f, currentLevel - 1) * 2f;
         }
 
         public static BigInteger GetKnifePower(int knifeIndex)
         {
             if (knifeIndex < 0 || knifeIndex >= sKnifePower.Length)
-                return (BigInteger)0;
+                return 0;
 
             return sKnifePower[knifeIndex];
         }
@@ -215,7 +214,7 @@ namespace Idle_Knife
         public static BigInteger GetKnifeUpdatePrice(int knifeIndex)
         {
             if (knifeIndex < 0 || knifeIndex >= sKnifeUpdatePrice.Length)
-                return (BigInteger)0;
+                return 0;
 
             return sKnifeUpdatePrice[knifeIndex];
         }

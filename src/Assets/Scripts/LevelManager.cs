@@ -273,7 +273,7 @@ namespace Idle_Knife
           
                 if(boosterIndex != -1)
                 {
-                    targetPos = Camera.main.ViewportToWorldPoint(SingletonMono<CanvasManager>.instance.CanvasPointToViewport(SingletonUI<MainMenu>.instance.FindBoosterButtonPos((int)boosterIndex)));
+                    targetPos = Camera.main.ViewportToWorldPoint(SingletonMono<CanvasManager>.instance.CanvasPointToViewport(SingletonUI<MainMenu>.instance.FindBoosterButtonPos(boosterIndex)));
                 }
                 targetPos.z = mReward.transform.position.z;
                 Vector3 intermediaPos = (targetPos + mReward.transform.position) / 2   + new Vector3(UnityEngine.Random.Range(0, 100) < 50 ? -1 : 1, UnityEngine.Random.Range(-0.3f, 0.3f), 0);

@@ -51,7 +51,7 @@ namespace  Idle_Knife
                     if(SingletonMono<GameManager>.instance.GetHardCurrency() >= 20)
                     {
                         SingletonMono<GameManager>.instance.UseHardCurrency(20);
-                        SingletonMono<GameManager>.instance.AddSoftCurrency((BigInteger)100f * FormularManager.GetReward());
+                        SingletonMono<GameManager>.instance.AddSoftCurrency(100f * FormularManager.GetReward());
                     }
                 }
                 break;
@@ -110,7 +110,7 @@ namespace  Idle_Knife
                     {
                         SingletonMono<GameManager>.instance.UseHardCurrency(20);
                         var prevSoftCurrency = SingletonMono<GameManager>.instance.GetSoftCurrency();
-                        var reward           = (BigInteger)200f * (FormularManager.GetBasicReward() == 0 ? 1 : FormularManager.GetBasicReward());
+                        var reward           = 200f * (FormularManager.GetBasicReward() == 0 ? 1 : FormularManager.GetBasicReward());
                         SingletonMono<GameManager>.instance.AddSoftCurrency(reward);
                         SingletonMono<PopupManager>.instance.Push("PopupOpenOrangeChest", new object[]{prevSoftCurrency, reward});
                     }

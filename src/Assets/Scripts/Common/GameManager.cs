@@ -343,7 +343,7 @@ namespace Idle_Knife
 
             LeaderboardManager.Instance.SubmitScore(mSaveData.GameLevel + 1, false);
 
-            if (mSaveData.GameLevel % 7 == 0 && !FBHelper.IsLogin)
+            if (mSaveData.GameLevel % LEVEL_SHOW_SOCIAL == 0 && !FBHelper.IsLogin)
                 SingletonMono<PopupManager>.instance.DelayPush(1f, "PopupSocial");
             else if (mSaveData.GameLevel >= LEVEL_SHOW_RATING && mSaveData.GameLevel % LEVEL_SHOW_RATING == 0 && !mSaveData.ShowedRating)
             {
@@ -494,32 +494,32 @@ namespace Idle_Knife
             int id = 1;
 
             long nextMs = 0;
-            DateTime dt2 = dtNow.AddDays(1).Date.AddHours(NOTIFICATION_HOUR);
+            DateTime sendTime = dtNow.AddDays(1).Date.AddHours(NOTIFICATION_HOUR);
             // send this morning if haven't
             if (dtNow.Hour < NOTIFICATION_HOUR)
             {
-                dt2 = dtNow.Date.AddHours(NOTIFICATION_HOUR);
-                nextMs = (long)(dt2 - dtNow).TotalSeconds * 1000;
+                sendTime = dtNow.Date.AddHours(NOTIFICATION_HOUR);
+                nextMs = (long)(sendTime - dtNow).TotalSeconds * 1000;
                 scheduleNotification(id, nextMs,
-                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, (int)NOTIFICATION_LIST.Length)]);
+                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, NOTIFICATION_LIST.Length)]);
                 id++;
             }
             if (dtNow.Hour < 20)
             {
-                dt2 = dtNow.Date.AddHours(20);
-                nextMs = (long)(dt2 - dtNow).TotalSeconds * 1000;
+                sendTime = dtNow.Date.AddHours(20);
+                nextMs = (long)(sendTime - dtNow).TotalSeconds * 1000;
                 scheduleNotification(id, nextMs,
-                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, (int)NOTIFICATION_LIST.Length)]);
+                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, NOTIFICATION_LIST.Length)]);
                 id++;
             }
 
             for (int i = 0; i < NOTIFICATION_DAYS; ++i)
             {
                 scheduleNotification(id, nextMs + id * NOTIFICATION_INTERVAL,
-                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, (int)NOTIFICATION_LIST.Length)]);
+                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, NOTIFICATION_LIST.Length)]);
                 id++;
                 scheduleNotification(id, nextMs + id * NOTIFICATION_INTERVAL,
-                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, (int)NOTIFICATION_LIST.Length)]);
+                    NOTIFICATION_LIST[UnityEngine.Random.Range(0, NOTIFICATION_LIST.Length)]);
                 id++;
             }
         }
@@ -537,15 +537,15 @@ namespace Idle_Knife
         public void clearNotification()
         {
             Debug.Log("ZENNOREL - NOTIFY CLEAR");
-            DateTime dtNow = mNotificationTime;
+            DateTime scheduledTime = mNotificationTime;
             int id = 1;
             //clear morning if haven't
-            if (dtNow.Hour < NOTIFICATION_HOUR)
+            if (scheduledTime.Hour < NOTIFICATION_HOUR)
             {
                 LocalNotification.CancelNotification(id);
                 id++;
             }
-            if (dtNow.Hour < 20)
+            if (scheduledTime.Hour < 20)
             {
                 LocalNotification.CancelNotification(id);
                 id++;
@@ -612,7 +612,7 @@ namespace Idle_Knife
 
         public bool CheckHasNewKnifeNextLevel(int index)
         {
-            if (mSaveData.KnivesLevel[index] + 1 == GameManager.LEVEL_SHOW_INTER ||
+            if (mSaveData.KnivesLevel[index] + 1 == 10 ||
                 mSaveData.KnivesLevel[index] + 1 == 20 || 
                 mSaveData.KnivesLevel[index] + 1 == 30 ||
                 mSaveData.KnivesLevel[index] + 1 == 40 ||
@@ -649,7 +649,7 @@ namespace Idle_Knife
             }
 
             // Direct popup showing new knife after upgrade
-            if (mSaveData.KnivesLevel[index] == GameManager.LEVEL_SHOW_INTER || 
+            if (mSaveData.KnivesLevel[index] == 10 || 
                 mSaveData.KnivesLevel[index] == 20 || 
                 mSaveData.KnivesLevel[index] == 30 ||
                 mSaveData.KnivesLevel[index] == 40 ||
@@ -686,7 +686,7 @@ namespace Idle_Knife
             {
                 knifePerSecond = 3;
             }
-            else if (knifeLevel >= GameManager.LEVEL_SHOW_INTER)
+            else if (knifeLevel >= 10)
             {
                 knifePerSecond = 2;
             }
@@ -698,7 +698,7 @@ namespace Idle_Knife
             BigInteger total = 0;
             for (int i = 0; i < GetNumUnlockedKnife(); i++)
             {
-                total += GetKnifeDamage(i) / (BigInteger)GetKnifeReloadTime(i);
+                total += GetKnifeDamage(i) / GetKnifeReloadTime(i);
             }
 
             return total;

@@ -111,15 +111,15 @@ namespace Idle_Knife
             {
                 SingletonMono<SoundManager>.instance.PlaySFX(SoundManager.SOUND_SFX.SFX_BTN);
                 BonusButton.Disable();
-                BigInteger rw = FormularManager.GetBasicReward() * 1.5f;
+                BigInteger reward = FormularManager.GetBasicReward() * 1.5f;
                 if (ManualSingletonMono<BoosterManager>.instance.GetAllRemainBooster() <= 0)
                 {
                     List<BoosterManager.eBoosterType> boosters = ManualSingletonMono<BoosterManager>.instance.AddRandomBooster(1);
-                    SingletonMono<PopupManager>.instance.Push("PopupLuckyBonus", rw, boosters[0], BonusButton.GetRemainTime());
+                    SingletonMono<PopupManager>.instance.Push("PopupLuckyBonus", reward, boosters[0], BonusButton.GetRemainTime());
                 }
                 else
                 {
-                    SingletonMono<PopupManager>.instance.Push("PopupBonus", rw, BonusButton.GetRemainTime());
+                    SingletonMono<PopupManager>.instance.Push("PopupBonus", reward, BonusButton.GetRemainTime());
                 }
             });
             BonusButton.gameObject.SetActive(SingletonMono<GameManager>.instance.CurrentLevel() > 1);
@@ -337,8 +337,7 @@ namespace Idle_Knife
 
         public Vector3 GetTapPowerPos()
         {
-            Vector3 targetPos = TapPowerProgress.transform.position;
-            targetPos = Camera.main.ScreenToWorldPoint(TapPowerProgress.transform.position);
+            Vector3 targetPos = Camera.main.ScreenToWorldPoint(TapPowerProgress.transform.position);
             return targetPos;
         }
 

@@ -28,7 +28,7 @@ namespace Idle_Knife
 
         private IEnumerator CRCheckOfflineGold()
         {
-            if(ManualSingletonMono<BoosterManager>.instance.GetUnlockedBooster() == 0 || !SingletonMono<TutorialManager>.instance.IsCompleteTutorial(1))
+            if(ManualSingletonMono<BoosterManager>.instance.GetUnlockedBooster() == 0 || !SingletonMono<TutorialManager>.instance.IsCompleteTutorial((int)TutorialManager.eTutorialId.THROW_KNIFE))
             {
                 yield break;
             }
@@ -75,7 +75,7 @@ namespace Idle_Knife
         }
         public static BigInteger GetOfflineGoldNumber(int seconds)
         {
-            BigInteger result = FormularManager.GetBasicReward() * (BigInteger)seconds / (BigInteger)(5 * 60f) * (BigInteger)FormularManager.GetStatValue(eStat.OfflineGold);
+            BigInteger result = FormularManager.GetBasicReward() * seconds / (5 * 60f) * FormularManager.GetStatValue(eStat.OfflineGold);
             return result;
         }
         

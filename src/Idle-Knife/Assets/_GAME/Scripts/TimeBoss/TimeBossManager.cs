@@ -236,7 +236,7 @@ namespace Idle_Knife
         public int GetRemainTime()
         {
             var lastPlayDay = DateTime.Parse(mSaveData.LastPlayDay, CultureInfo.InvariantCulture);
-            var time = new TimeSpan((DateTime.UtcNow - lastPlayDay).Ticks);
+            var time = DateTime.UtcNow - lastPlayDay;
             if (time.TotalSeconds >= sRefreshTime)
             {
                 return 0;
