@@ -41,11 +41,11 @@ public class CoconutController : EnemyController {
                 for (int i = 0; transform.childCount > 0 && i < 2; i++) {
                     KnifeController randomKnive = transform.GetChild(UnityEngine.Random.Range(0, transform.childCount)).GetComponent<KnifeController>();
                     randomKnive.transform.SetParent(null, true);
-                    var gameObject = randomKnive.gameObject;
+                    var knifeObject = randomKnive.gameObject;
                     Destroy(randomKnive);
-                    var fallDirection = (gameObject.transform.position - LevelManager.instance.transform.position).normalized;
+                    var fallDirection = (knifeObject.transform.position - LevelManager.instance.transform.position).normalized;
                     fallDirection.x = Mathf.Min(0.5f, fallDirection.x);
-                    gameObject.AddComponent<FallFX>().Init(fallDirection.normalized);
+                    knifeObject.AddComponent<FallFX>().Init(fallDirection.normalized);
                 }
             }).OnComplete(()=>{
                 mCustomTransformTeen = null;

@@ -12,8 +12,8 @@ namespace Idle_Knife
             IsMoveDone = true;
             DOTween.Kill(transform);
             gameObject.layer = LayerMask.NameToLayer("Default");
-            var n = Quaternion.Euler(0, 0, Random.Range(-30, 30)) * mDirection;
-            transform.DOMove(transform.position - n * 10F, Random.Range(1.4F, 1.6F)).SetEase(Ease.OutSine).OnComplete(() =>
+            var dir = Quaternion.Euler(0, 0, Random.Range(-30, 30)) * mDirection;
+            transform.DOMove(transform.position - dir * 10F, Random.Range(1.4F, 1.6F)).SetEase(Ease.OutSine).OnComplete(() =>
             {
                 Destroy(gameObject);
             });
@@ -30,13 +30,13 @@ namespace Idle_Knife
                 Handheld.Vibrate();
 
             var fx = Instantiate(SingletonMono<LevelManager>.instance.WoodShiedFX, transform.position, Quaternion.identity);
-            float sign = Vector3.Angle(knifeDir, Vector3.up);
+            float fxAngle = Vector3.Angle(knifeDir, Vector3.up);
             if (knifeDir.x > 0)
             {
-                sign = -sign;
+                fxAngle = -fxAngle;
             }
-            sign = sign + 180;
-            fx.transform.localEulerAngles = new Vector3(0, 0, sign);
+            fxAngle = fxAngle + 180;
+            fx.transform.localEulerAngles = new Vector3(0, 0, fxAngle);
             Destroy(fx, 1.5F);
             if (!mDoneFX)
             {

@@ -166,10 +166,10 @@ namespace Idle_Knife
             }
             WoodShied shied = Instantiate(Resources.Load<WoodShied>(path));
             SingletonMono<LevelManager>.instance.AddShied(shied);
-            BigInteger maxHP = FormularManager.GetMaxHP() / (BigInteger)(1f + (numShied - 1) * 0.6f);
+            BigInteger maxHP = FormularManager.GetMaxHP() / (1f + (numShied - 1) * 0.6f);
             if(SingletonMono<LevelManager>.instance.CurrentCounterAttack != null)
             {
-                maxHP /= (BigInteger)1.5f;
+                maxHP /= 1.5f;
             }
             shied.Init(config, maxHP);
         }

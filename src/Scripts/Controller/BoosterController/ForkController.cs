@@ -29,7 +29,7 @@ namespace Idle_Knife
                 mCenterOfPolygon = mCenterOfPolygon + pointList[i];
             }
 
-            mCenterOfPolygon = mCenterOfPolygon / (float)3;
+            mCenterOfPolygon = mCenterOfPolygon / 3f;
 
             // Append first point so we close the shape
             pointList.Add(pointList[0]);

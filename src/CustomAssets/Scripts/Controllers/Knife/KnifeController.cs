@@ -59,7 +59,7 @@ namespace Idle_Knife
             if(Random.Range(0f,1f) <= FormularManager.GetStatValue(eStat.CritChange))
             {
                 mIsCrited = true;
-                mPower *= (BigInteger)FormularManager.GetStatValue(eStat.CritDamage);
+                mPower *= FormularManager.GetStatValue(eStat.CritDamage);
             }
 
             float angle = Vector3.Angle(Vector3.up, direction);
@@ -84,10 +84,10 @@ namespace Idle_Knife
         }
         public virtual void AddOrangeWhenThrow()
         {
-            BigInteger addNumber = mPower / (BigInteger)32;
-            if(addNumber < (BigInteger)1)
+            BigInteger addNumber = mPower / 32;
+            if(addNumber < 1)
             {
-                addNumber = (BigInteger)1;
+                addNumber = 1;
             }
             SingletonMono<GameManager>.instance.AddSoftCurrency(addNumber);
             SingletonUI<MainMenu>.instance.SoftCurrencyFX(transform.position);

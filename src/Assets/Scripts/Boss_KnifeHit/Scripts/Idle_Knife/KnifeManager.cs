@@ -144,21 +144,21 @@ namespace Idle_Knife
                 pos *= 5f;
                 pos += SingletonMono<LevelManager>.instance.transform.position;
                 KnifeController newKnife = Instantiate(KnifePrefab[knifeIndex], pos, Quaternion.identity);
-                Vector3 dir, dir2;
-                bool ok = KnifeController.FindDirection(newKnife.transform.position, out dir2,out dir);
+                Vector3 minDir, maxDir;
+                bool ok = KnifeController.FindDirection(newKnife.transform.position, out minDir,out maxDir);
                 if(!ok)
                 {
                     Destroy(newKnife.gameObject);
                     return;
                 }
                 bool left = Random.Range(0, 100) < 50;
-                dir2 = Vector3.Lerp(dir2, dir, left ? 0.1f : 0.9f);
+                minDir = Vector3.Lerp(minDir, maxDir, left ? 0.1f : 0.9f);
                 if(!left)
                 {
                     newKnife.transform.localScale = new Vector3(-1f, 1f, 1f);
                 }
-                dir2.Normalize();
-                newKnife.Throw(dir2, 20f, 4f);
+                minDir.Normalize();
+                newKnife.Throw(minDir, 20f, 4f);
             }
             else
             {
@@ -196,15 +196,15 @@ namespace Idle_Knife
                 {
                     if(ec is CoconutController)
                     {
-                        Vector3 normal1 = ec.transform.position - pos;
-                        if (Mathf.Approximately(normal1.magnitude, 0))
+                        Vector3 normal = ec.transform.position - pos;
+                        if (Mathf.Approximately(normal.magnitude, 0))
                         {
-                            normal1 = Vector3.right;
+                            normal = Vector3.right;
                         }
-                        normal1.Normalize();
-                        Vector3 posOffset1 = pos - normal1 * 7f;
-                        KnifeController newKnife1 = Instantiate(KnifePrefab[mTapKnifeIndex], posOffset1, Quaternion.identity);
-                        newKnife1.Throw(normal1.normalized, 20f, 4f);
+                        normal.Normalize();
+                        Vector3 posOffset = pos - normal * 7f;
+                        KnifeController newKnife = Instantiate(KnifePrefab[mTapKnifeIndex], posOffset, Quaternion.identity);
+                        newKnife.Throw(normal.normalized, 20f, 4f);
                     }
                     else
                     {
@@ -223,8 +223,8 @@ namespace Idle_Knife
                 }
                 else
                 {
-                    Vector3 dir, dir2;
-                    bool ok = KnifeController.FindDirection(pos, out dir2, out dir);
+                    Vector3 minDir, maxDir;
+                    bool ok = KnifeController.FindDirection(pos, out minDir, out maxDir);
                     if (!ok)
                     {
                         return;
@@ -237,10 +237,10 @@ namespace Idle_Knife
                     }
                     float extraRange = (pos - LevelManager.instance.transform.position).magnitude;
                     range = Mathf.Lerp(range, range / 2f, (extraRange - 2 ) / 1.5f);
-                    dir2 = Vector3.Lerp(dir2, dir, left ? range : 1f - range);
-                    Vector3 pos2 = pos - dir2.normalized * 3f;
-                    KnifeController newKnife = Instantiate(KnifePrefab[mTapKnifeIndex], pos2, Quaternion.identity);
-                    newKnife.Throw(dir2.normalized, 20f, 4f);
+                    minDir = Vector3.Lerp(minDir, maxDir, left ? range : 1f - range);
+                    Vector3 startPos = pos - minDir.normalized * 3f;
+                    KnifeController newKnife = Instantiate(KnifePrefab[mTapKnifeIndex], startPos, Quaternion.identity);
+                    newKnife.Throw(minDir.normalized, 20f, 4f);
 
                 }
                 mTapKnifeIndex++;
@@ -335,7 +335,7 @@ namespace Idle_Knife
             {
                 pos = dir * 5f;
                 pos += SingletonMono<LevelManager>.instance.transform.position;
-                KnifeController newKnife = Instantiate(BoosterKnifePrefab[1], pos, Quaternion.identity);
+                KnifeController newKnife = Instantiate(BoosterKnifePrefab[(int)BoosterManager.eBoosterType.Shuriken], pos, Quaternion.identity);
                 newKnife.Throw(-dir, 20f, distance, 0.1f / amount);
                 dir = Quaternion.Euler(new Vector3(0, 0, 360f / amount)) * dir;
             }
@@ -352,7 +352,7 @@ namespace Idle_Knife
             {
                 pos = dir * 4.3f;
                 pos += SingletonMono<LevelManager>.instance.transform.position;
-                KnifeController newKnife = Instantiate(BoosterKnifePrefab[0], pos, Quaternion.identity);
+                KnifeController newKnife = Instantiate(BoosterKnifePrefab[(int)BoosterManager.eBoosterType.Rocket], pos, Quaternion.identity);
                 newKnife.Throw(-dir, 20f, distance, 0.1f / amount);
                 dir = Quaternion.Euler(new Vector3(0, 0, 360f / amount)) * dir;
             }
