@@ -141,9 +141,9 @@ namespace Idle_Knife
             {
                 DescriptionText.transform.DOScale(1f, 0.1f);
             });
-            var obj = Instantiate(SingletonMono<CanvasManager>.instance.UpgradeFX, SingletonMono<CanvasManager>.instance.transform);
-            obj.transform.position = UpgradeButton.transform.position;
-            Destroy(obj, 1.5f);
+            var fx = Instantiate(SingletonMono<CanvasManager>.instance.UpgradeFX, SingletonMono<CanvasManager>.instance.transform);
+            fx.transform.position = UpgradeButton.transform.position;
+            Destroy(fx, 1.5f);
         }
     }
 }

@@ -101,7 +101,7 @@ namespace Idle_Knife
             }
             if (mData.RewardType == DailyRewardManager.DailyRewardType.Gold)
             {
-                RewardText.text = (FormularManager.GetReward() * (BigInteger)mData.RewardAmount).ToDisplayString();
+                RewardText.text = (FormularManager.GetReward() * mData.RewardAmount).ToDisplayString();
             }
             else
             {

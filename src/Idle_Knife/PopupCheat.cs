@@ -69,7 +69,7 @@ public class PopupCheat : PopupBase
         GameObject button = Instantiate(CheatItemPrefab);
         button.gameObject.SetActive(true);
         button.transform.parent = ScrollObj.transform;
-        button.transform.localScale = new Vector3(1, 1, 1);
+        button.transform.localScale = Vector3.one;
         button.GetComponentInChildren<Button>().onClick.AddListener(() =>
         {
             callback(button);

@@ -35,21 +35,21 @@ namespace Idle_Knife
 
                     RewardImage [i].rectTransform.anchoredPosition = new Vector2 
                     (UnityEngine.Random.Range (-300.0f, 300.0f), UnityEngine.Random.Range (-300.0f, 300.0f));
-                    var temp = RewardImage [i].transform;
+                    var diamond = RewardImage [i].transform;
                     RewardImage [i].transform.DOScale (1.0f, 0.3f).SetEase (Ease.OutBack).SetDelay (UnityEngine.Random.Range (1.0f, 1.5f)).OnComplete 
                     (() => {
-                        Vector3 randomPos = temp.position + (Vector3)UnityEngine.Random.insideUnitCircle * 300.0f;
+                        Vector3 randomPos = diamond.position + (Vector3)UnityEngine.Random.insideUnitCircle * 300.0f;
 
                         Vector3[] path = { 
-                                temp.position,
+                                diamond.position,
                                 randomPos,
                                 HardCurrencyIcon.transform.position
                             }; 
-                        temp.DOPath (path, 0.8f, 
+                        diamond.DOPath (path, 0.8f, 
                             PathType.Linear, PathMode.Full3D, 10, null).SetEase (Ease.OutCubic).SetDelay (0.5f).OnComplete (
                             () => {
-                                Destroy (temp.gameObject);
-                                OnOrangeMoveDone ();
+                                Destroy (diamond.gameObject);
+                                OnDiamondMoveDone ();
                             }
                         );                        
 
@@ -92,7 +92,7 @@ namespace Idle_Knife
                 Destroy (gameObject);
         }
 
-        private void OnOrangeMoveDone ()
+        private void OnDiamondMoveDone ()
         {
             SoundManager.instance.PlaySFX (SoundManager.SOUND_SFX.DIAMOND_GAIN_SINGLE);
             mRewardCounter++;

@@ -102,7 +102,6 @@ namespace Idle_Knife
 
 				}else {
 					if (GameManager.instance.CanShowInter()) {                
-						TimeSpan timeAccess = new TimeSpan (DateTime.UtcNow.Ticks - AdsManager.instance.GetLastTimeViewAds ());
 						if (AdsManager.instance.IsInterstitialAvaiable ()) {
 							AdsManager.instance.SetLastTimeViewAds (DateTime.UtcNow.Ticks);
 							AdsManager.instance.ShowInterstitial ();                       

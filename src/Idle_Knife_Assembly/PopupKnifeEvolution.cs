@@ -14,20 +14,20 @@ namespace Idle_Knife
         public override void Init (object[] initParams)
         {
             int knifeIndex = (int)initParams [0];
-            int orderedKnifeSpawned = GameManager.instance.GetKnifePerSecond (knifeIndex);
+            int knifePerSecond = GameManager.instance.GetKnifePerSecond (knifeIndex);
 
             for (int i = 0; i < KnifeImage.Length; i++) {
                 KnifeImage [i].sprite = GameManager.instance.KnivesConfig.Configs [knifeIndex].KnifeUISprite;
                 KnifeImage [i].preserveAspect = true;
 
-                if (i >= (orderedKnifeSpawned - 1) && (i >= (6 + orderedKnifeSpawned) || i < 6)) {
+                if (i >= (knifePerSecond - 1) && (i >= (6 + knifePerSecond) || i < 6)) {
                     KnifeImage [i].gameObject.SetActive (false);
                 } else {
                     KnifeImage [i].gameObject.SetActive (true);
                 }
             }
 
-            DescriptionText.GetComponent<LocalizationText> ().SetStringID (eLocalizationID.KNIFE_SPAWN_RATE, orderedKnifeSpawned);
+            DescriptionText.GetComponent<LocalizationText> ().SetStringID (eLocalizationID.KNIFE_SPAWN_RATE, knifePerSecond);
 
             OKButton.onClick.AddListener (() => {
                 SoundManager.instance.PlaySFX (SoundManager.SOUND_SFX.SFX_BTN);

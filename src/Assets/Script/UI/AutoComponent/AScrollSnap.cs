@@ -43,7 +43,6 @@ public class AScrollSnap : ScrollRect
     {
         base.OnEndDrag(eventData);
         float endOffset = content.anchoredPosition.x;
-        int count = GetChildCount(content, false);
         int index = GetCurrentIndex();
         if (index == mLastIndex)
         {
@@ -82,11 +81,11 @@ public class AScrollSnap : ScrollRect
             {
                 continue;
             }
-            float temp = Mathf.Abs(content.GetChild(i).GetComponent<RectTransform>().offsetMin.x + content.anchoredPosition.x);
+            float distance = Mathf.Abs(content.GetChild(i).GetComponent<RectTransform>().offsetMin.x + content.anchoredPosition.x);
 
-            if (temp < offset)
+            if (distance < offset)
             {
-                offset = temp;
+                offset = distance;
                 index = i;
             }
         }

@@ -33,18 +33,18 @@ namespace Idle_Knife
 
                 RewardImage[i].rectTransform.anchoredPosition = new Vector2(UnityEngine.Random.Range(-300f, 300f), UnityEngine.Random.Range(-300f, 300f));
 
-                Transform obj = RewardImage[i].transform;
+                Transform orange = RewardImage[i].transform;
                 RewardImage[i].transform.DOScale(1f, .3f).SetDelay(UnityEngine.Random.Range(1f, 1.5f)).SetEase(Ease.OutBack).OnComplete(
                             () =>
                             {
                                 Vector3 mid = SoftCurrencyIcon.transform.position + (Vector3)UnityEngine.Random.insideUnitCircle.normalized * 400f;
-                                Vector3[] path = new Vector3[] { obj.position, mid, SoftCurrencyIcon.transform.position };
+                                Vector3[] path = new Vector3[] { orange.position, mid, SoftCurrencyIcon.transform.position };
 
-                                obj.DOPath(path, .8f, PathType.Linear, PathMode.Full3D, 10).SetEase(Ease.OutCubic)
+                                orange.DOPath(path, .8f, PathType.Linear, PathMode.Full3D, 10).SetEase(Ease.OutCubic)
                                 .SetDelay(.5f)
                                 .OnComplete(() =>
                                 {
-                                    Destroy(obj.gameObject);
+                                    Destroy(orange.gameObject);
 
                                     OnOrangeMoveDone();
                                 });

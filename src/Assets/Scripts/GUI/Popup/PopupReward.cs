@@ -133,7 +133,7 @@ namespace Idle_Knife
 
             RewardText.GetComponent<LocalizationText>().SetStringID(eLocalizationID.DEFEAT_ENEMY, level + 1);
 
-            if (RalraLia.SingletonMono<GameManager>.instance.IsVIPBenefit())
+            if (SingletonMono<GameManager>.instance.IsVIPBenefit())
             {
                 AdsText.GetComponent<LocalizationText>().SetStringID(eLocalizationID.VIP);
             }
@@ -165,7 +165,6 @@ namespace Idle_Knife
             //full ads here
             if (!GameManager.instance.IsVIPBenefit() && !GameManager.instance.IsRemoveAds() && GameManager.instance.CanShowInter())
             {
-                System.TimeSpan ts0 = new System.TimeSpan(DateTime.UtcNow.Ticks - AdsManager.instance.GetLastTimeViewAds());
                 if (AdsManager.instance.IsInterstitialAvaiable())
                 {
 

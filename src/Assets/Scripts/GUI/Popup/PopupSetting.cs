@@ -22,7 +22,7 @@ namespace Idle_Knife
 
         public override void Init(object[] initParams)
         {
-            CloseButton.onClick.AddListener(new UnityAction(OnClosePressed));
+            CloseButton.onClick.AddListener(OnClosePressed);
 
             if (Debug.isDebugBuild)
             {
