@@ -301,11 +301,11 @@ public class LeaderboardManager : MonoBehaviour
 
         MyLeaderboardEntry.SetScore(score);
 
-        bool _isHappend = false;
+        bool refreshAfterSubmit = false;
         LeaderboardEntry _entry = LeaderboardData.FirstOrDefault();
         if (_entry != null && this.MyLeaderboardEntry.Score >= _entry.Score)
         {
-            _isHappend = true;
+            refreshAfterSubmit = true;
         }
         else
         {
@@ -314,7 +314,7 @@ public class LeaderboardManager : MonoBehaviour
 
         if (forceUpdate)
         {
-            _isHappend = forceUpdate;
+            refreshAfterSubmit = forceUpdate;
         }
 
         if (!isWaitingSubmitScoreDone)
@@ -325,7 +325,7 @@ public class LeaderboardManager : MonoBehaviour
                 MyLeaderboardEntry.fbProfieData.ID,
                 score,
                 MyLeaderboardEntry.fbProfieData.Name,
-                _isHappend
+                refreshAfterSubmit
             ));
         }
     }

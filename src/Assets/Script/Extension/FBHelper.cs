@@ -142,10 +142,10 @@ public class FBHelper
 
         Debug.Log(result.RawResult);
 
-        object imgURL;
-        if (result.ResultDictionary.TryGetValue("id", out imgURL))
+        object idValue;
+        if (result.ResultDictionary.TryGetValue("id", out idValue))
         {
-            MyFBProfileData.ID = imgURL.ToString();
+            MyFBProfileData.ID = idValue.ToString();
         }
 
         object nameValue;
@@ -168,10 +168,10 @@ public class FBHelper
     private static string DeserializePictureURL(object userObject)
     {
         var dict = userObject as Dictionary<string, object>;
-        object pictureUrl;
-        if (dict.TryGetValue("picture", out pictureUrl))
+        object pictureValue;
+        if (dict.TryGetValue("picture", out pictureValue))
         {
-            var picture = (Dictionary<string, object>)(((Dictionary<string, object>)pictureUrl)["data"]);
+            var picture = (Dictionary<string, object>)(((Dictionary<string, object>)pictureValue)["data"]);
             return (string)picture["url"];
         }
         return null;
@@ -187,7 +187,7 @@ public class FBHelper
         yield return www;
         if (www.error != null)
         {
-            Debug.LogError(string.Empty + imgURL + "|" + www.error);
+            Debug.LogError(imgURL + "|" + www.error);
             callback(null);
             yield break;
         }

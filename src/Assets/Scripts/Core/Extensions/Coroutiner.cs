@@ -5,9 +5,9 @@ public class Coroutiner
 {
     public static Coroutine StartCoroutine(IEnumerator iterationResult)
     {
-        GameObject _go = new GameObject("Coroutiner");
-        CoroutinerInstance _goComponent = _go.AddComponent(typeof(CoroutinerInstance)) as CoroutinerInstance;
-        return _goComponent.ProcessWork(iterationResult);
+        GameObject coroutinerObject = new GameObject("Coroutiner");
+        CoroutinerInstance coroutiner = coroutinerObject.AddComponent(typeof(CoroutinerInstance)) as CoroutinerInstance;
+        return coroutiner.ProcessWork(iterationResult);
     }
 }
 
