@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IdleKnife.Tests
 {
-    // J2-J6: idle and tapped knives, defeating enemies, rewards, shields, counter attacks, HP enemies
+    // idle and tapped knives, defeating enemies, rewards, shields, counter attacks, HP enemies
     public class GameplayTests
     {
         static Game At(int level, string knives = "[1]")

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IdleKnife.Tests
 {
-    // J11 fairy bonus, J12 daily reward, J13 daily quests, J14 achievements, J15 collection
+    // fairy bonus, daily reward, daily quests, achievements, collection
     public class RewardTests
     {
         static int Today => DateTime.UtcNow.DayOfYear;

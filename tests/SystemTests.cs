@@ -31,7 +31,7 @@ namespace IdleKnife.Tests
 
         static object Get(object o, string name)
         {
-            const BindingFlags all = (BindingFlags)60;
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
             var f = o.GetType().GetField(name, all);
             return f != null ? f.GetValue(o) : o.GetType().GetProperty(name, all).GetValue(o);
         }
@@ -312,7 +312,7 @@ namespace IdleKnife.Tests
         public void TutorialShowsOnANewGameTapsThrowKnivesAndItIsSaved()
         {
             using var game = new Game();
-            Func<Game, bool> tapPowerShown = g => (bool)Get(Get(Get(g.Type("Assembly-CSharp", "Idle_Knife.MainMenu").GetProperty("instance", (BindingFlags)88).GetValue(null), "TapPowerProgress"), "gameObject"), "activeSelf");
+            Func<Game, bool> tapPowerShown = g => (bool)Get(Get(Get(g.Type("Assembly-CSharp", "Idle_Knife.MainMenu").GetProperty("instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null), "TapPowerProgress"), "gameObject"), "activeSelf");
             game.Do("wait 0.1");
             Assert.False(tapPowerShown(game));
             game.Do("wait 1");
